@@ -1,0 +1,10 @@
+namespace Elravo.Server.Shared.Rows
+{
+    /// <summary>
+    /// Only one project type exists so far.
+    /// </summary>
+    public enum ProjectTypeCode
+    {
+        ElravoDraft
+    }
+}
