@@ -285,11 +285,11 @@ namespace Elravo.Server.Server
       }
       try
       {
-        // Creating the entry does not contact the server; reading NativeObject forces the bind.
-        // Any failure, a wrong password included, returns false.
+        // Creating the entry does not contact the server; reading Name forces the bind (Mono
+        // has no NativeObject). Any failure, a wrong password included, returns false.
         using (var test = new DirectoryEntry(mPath, aAccountName, aPassword))
         {
-          object bound = test.NativeObject;
+          object bound = test.Name;
         }
         return true;
       }
@@ -303,7 +303,7 @@ namespace Elravo.Server.Server
     public bool HasLicense()
     {
       var lm = Aws.LicenseManifest;
-      return lm != null && lm.HasLicense(Tools.Licensing.LicenseGlobals.LDAPConnector);
+      return lm != null && lm.HasLicense(QuataTro.Licensing.LicenseGlobals.LDAPConnector);
     }
 
     public void AddLog(string aMessage)
@@ -353,7 +353,7 @@ namespace Elravo.Server.Server
       mAccountsByDN.Clear();
 
       var searcher = new DirectorySearcher(mDirectory, cUserQuery);
-      searcher.PropertiesToLoad.AddRange(new string[]{"dn", "cn", "sAMAccountName", "memberOf", "objectSid", "userAccountControl"});
+      searcher.PropertiesToLoad.AddRange(new string[]{"distinguishedName", "cn", "sAMAccountName", "memberOf", "objectSid", "userAccountControl"});
 
       using (var users = searcher.FindAll())
       {
@@ -361,15 +361,16 @@ namespace Elravo.Server.Server
         {
           var ui = new UserInfo()
           {
-            DN = user.Properties["dn"].ToString(),
-            DisplayName = user.Properties["cn"].ToString(),
-            Sid = new SecurityIdentifier((byte[])user.Properties["objectSid"][0], 0),
-            AccountName = user.Properties["sAMAccountName"].ToString(),
+            DN = user.Properties["distinguishedName"][0].ToString(),
+            DisplayName = user.Properties["cn"][0].ToString(),
+            Sid = GetSid(user.Properties["objectSid"][0]),
+            AccountName = user.Properties["sAMAccountName"][0].ToString(),
           };
 
-          // memberOf holds the DNs of the user's groups. Users with no groups keep an empty list.
+          // memberOf holds the DNs of the user's groups. Users with no groups keep an empty list
+          // (Mono gives null for an attribute the entry lacks).
           var groups = user.Properties["memberOf"];
-          if (groups.Count > 0)
+          if (groups != null && groups.Count > 0)
           {
             foreach (var group in groups)
             {
@@ -389,28 +390,41 @@ namespace Elravo.Server.Server
       mGroups.Clear();
 
       var searcher = new DirectorySearcher(mDirectory, cGroupQuery);
-      searcher.PropertiesToLoad.AddRange(new string[]{"dn", "cn", "member", "objectSid"});
+      searcher.PropertiesToLoad.AddRange(new string[]{"distinguishedName", "cn", "member", "objectSid"});
       using (var users = searcher.FindAll())
       {
         foreach (SearchResult group in users)
         {
           var gri = new GroupInfo()
           {
-            DN = group.Properties["dn"].ToString(),
-            DisplayName = group.Properties["cn"].ToString(),
-            Sid = new SecurityIdentifier((byte[])group.Properties["objectSid"][0], 0),
+            DN = group.Properties["distinguishedName"][0].ToString(),
+            DisplayName = group.Properties["cn"][0].ToString(),
+            Sid = GetSid(group.Properties["objectSid"][0]),
           };
 
           var members = group.Properties["member"];
-          if (members.Count > 0)
+          if (members != null && members.Count > 0)
           {
             foreach (var member in members)
             {
               gri.Members.Add(member.ToString());
             }
           }
+
+          // Keyed by DN, the form in which the users' memberOf names their groups.
+          mGroups[gri.DN] = gri;
         }
       }
+    }
+
+    /// <summary>
+    /// Mono's DirectorySearcher hands every value over as text decoded as UTF-8, binary ones
+    /// included; such a text gives the SID's bytes back only where they were valid UTF-8.
+    /// </summary>
+    private static SecurityIdentifier GetSid(object aValue)
+    {
+      byte[] bytes = aValue as byte[] ?? System.Text.Encoding.UTF8.GetBytes((string)aValue);
+      return new SecurityIdentifier(bytes, 0);
     }
   }
 }

@@ -77,7 +77,7 @@ namespace Elravo.Server.Server
       {
         foreach (License lLicense in lm.Licenses)
         {
-          if (lLicense.Type == Tools.Licensing.LicenseType.Component)
+          if (lLicense.Type == QuataTro.Licensing.LicenseType.Component)
           {
             QmlElementNode nLic = new QmlElementNode("License", "Guid", lLicense.Id.ToString());
             ret.AddNode(nLic);

@@ -152,6 +152,8 @@ namespace Elravo.Reporting.XmlContentExport
                     throw new ArgumentException("Processing error, export not initialized properly");
                 }
 
+                // register a converter for every exported model type
+                ConverterRegistration.Instance.Create();
                 // start by clearing the internal cache, just to be sure
                 ConverterRegistration.Instance.Clear();
                 // The feature and trait aggregators are singletons shared across exports. Without

@@ -116,7 +116,7 @@ namespace AlteTec
           // that is not yet secured.
           Info = new ConnectionInfo(this, InternalMessageReceived);
 
-          foreach (Comm.Processors.ProcessorBase proc in Manager.GetProcessors())
+          foreach (AlteTec.Processors.ProcessorBase proc in Manager.GetProcessors())
           {
             proc.ClientConnected(Info.Id, null, Salt);
           }

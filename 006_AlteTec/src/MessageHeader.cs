@@ -11,10 +11,10 @@ namespace AlteTec
   [Flags]
   public enum MessageFlags : UInt16
   {
-    IsQuery = 0x0001,
-    IsResponse = 0x0002,
-    StreamingMessage = 0x0004,
-    IsCompressed = 0x0008
+    QueryMessage = 0x0001,
+    ResponseMessage = 0x0002,
+    OneWayMessage = 0x0004,
+    CompressedMessage = 0x0008
   }
 
   public enum MessagePriority

@@ -12,7 +12,7 @@ namespace Elravo.Server.Server.RpcImplementations
 {
     /// <summary>
     /// Closes the session's current project and releases what the session holds in it; with no open
-    /// project or no close message it does nothing.
+    /// project, or with a message other than close, logout or open, it does nothing.
     /// </summary>
     public class CloseProjectImpl : ServerRpcImplementation
     {
@@ -28,7 +28,11 @@ namespace Elravo.Server.Server.RpcImplementations
         {
             CloseProjectMessage lMsg = mContext.CommandMessage as CloseProjectMessage;
             Project lProject = Session.CurrentProject;
-
+            // Logout and OpenProject close the current project as it is, through a close message of their own.
+            if (lMsg == null && lProject != null && (mContext.CommandMessage is LogoutMessage || mContext.CommandMessage is OpenProjectMessage))
+            {
+                lMsg = new CloseProjectMessage(Aws) { ProjectGuid = lProject.Guid };
+            }
 
 
             if (lProject != null && lMsg != null)

@@ -53,7 +53,7 @@ namespace Elravo.Server.Server.RpcImplementations
             PartitionStateNotificationMessage lMachineSpecificMsg = new PartitionStateNotificationMessage(Aws)
             {
                 Lock = lClaim,
-                EventType = PartitionStateType.PartitionLocked
+                EventType = PartitionStateType.Claimed
             };
 
             Aws.BroadcastToAllProjectMembersButMe(mContext, lClaim.IdProject, lMachineSpecificMsg);

@@ -36,7 +36,7 @@ namespace Elravo.Server.Server.RpcImplementations
                 }
                 catch {}       
                 
-                Aws.Database.LogEvent(Elravo.Server.Shared.Rows.ServerEventType.Admininstrative, Session.User, prj, string.Format("ServerAdmin just terminated all partitions locks in project '{0}'", prj.ToString()), null);
+                Aws.Database.LogEvent(Elravo.Server.Shared.Rows.ServerEventType.TerminateClaim, Session.User, prj, string.Format("ServerAdmin just terminated all partitions locks in project '{0}'", prj.ToString()), null);
             }
             else
             {

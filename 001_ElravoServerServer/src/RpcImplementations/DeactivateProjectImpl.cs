@@ -40,7 +40,7 @@ namespace Elravo.Server.Server.RpcImplementations
             Aws.ProjectsChanged(base.Context, aProject.Guid);
 
             // record the action in the event log
-            Aws.Database.LogEvent(ServerEventType.ProjectDeactivated, Session.User, null, String.Format("User '{0}' just de-activated project '{1}'.", Session.User.ToString(), aProject.ToString()));
+            Aws.Database.LogEvent(ServerEventType.DeactivateProject, Session.User, null, String.Format("User '{0}' just de-activated project '{1}'.", Session.User.ToString(), aProject.ToString()));
 
             return null;
         }

@@ -39,7 +39,7 @@ namespace Elravo.Server.Server.RpcImplementations
             Aws.ProjectsChanged(base.Context);
 
             // record the action in the event log
-            Aws.Database.LogEvent(ServerEventType.ProjectDeleted, Session.User, null, String.Format("User '{0}' just deleted project '{1}'.", Session.User.ToString(), aProject.ToString()));
+            Aws.Database.LogEvent(ServerEventType.DeleteProject, Session.User, null, String.Format("User '{0}' just deleted project '{1}'.", Session.User.ToString(), aProject.ToString()));
 
             return null;
         }

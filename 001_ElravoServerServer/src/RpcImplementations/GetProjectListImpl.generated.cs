@@ -27,7 +27,7 @@ namespace Elravo.Server.Server.RpcImplementations
                     if (Aws.IsProjectAlreadyOpen(aUser, prj, Session) && prj.IsAvailable)
                     {
                         prj.IsAvailable = false;
-                        prj.ReasonCode = Elravo.Server.Shared.Rows.Project.ReasonCodes.OpenInOtherSession;
+                        prj.ReasonCode = Elravo.Server.Shared.Rows.Project.ReasonCodes.AlreadyOpened;
                     }
                 }
             }
@@ -55,7 +55,7 @@ namespace Elravo.Server.Server.RpcImplementations
     protected override AlteTec.Message.MessageBase DoWork()
     {            
       AwsServerSession session = Context.Session as AwsServerSession;
-      AwsServer aws = Context.Processor as AwsServer;
+      ServerAwsProcessor aws = Context.Processor as ServerAwsProcessor;
       if (!session.IsAuthenticated)
       {
         throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.InvalidState);

@@ -26,7 +26,7 @@ namespace Elravo.Server.Server.RpcImplementations
         {
             return false;
         }
-        if (aSession.State != SessionState.Open)
+        if (aSession.State != SessionState.Active)
         {
             return false;
         }
@@ -75,7 +75,7 @@ namespace Elravo.Server.Server.RpcImplementations
         QuickValidateLicense(message.AsApiUser);
         throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.UserNotFound);
       }
-      if (user.AccountType == AccountType.Ad)
+      if (user.AccountType == AccountType.DirectoryService)
       {
         byte[] lEncryptedPw = message.EncryptedPassword;
         string lActualPassword = null;
@@ -129,7 +129,7 @@ namespace Elravo.Server.Server.RpcImplementations
               Aws.PushLicenseInfo(Session.ConnectionId);
           }
 
-          user.SetPropertyVisibility(User.UserVisibilityMode.Protected);
+          user.SetPropertyVisibility(User.UserVisibilityMode.Normal);
           mPayload.ContentFrags.Add(user);
 
           {
@@ -142,12 +142,12 @@ namespace Elravo.Server.Server.RpcImplementations
                   {
                       ClientNotifyEventMessage lMessage = new ClientNotifyEventMessage(Context.Processor)
                       {
-                          EventType=ClientNotificationEventType.UserConnectionEvent,
+                          EventType=ClientNotificationEventType.UserLogin,
                           UserName=user.DisplayName,
                           GuidRef=user.Guid
                       };
                       Aws.BroadcastToAllButMe(Context,lMessage);
-                      Aws.Database.LogEvent(ServerEventType.Login, user, null, string.Format("User '{0}' logged in", user.ToString()), null);
+                      Aws.Database.LogEvent(ServerEventType.UserLogin, user, null, string.Format("User '{0}' logged in", user.ToString()), null);
                   }
                   catch { }
                   AddClientSettings();
@@ -156,7 +156,7 @@ namespace Elravo.Server.Server.RpcImplementations
                   session.Username = user.LoginName;
                   session.User = user;
                   session.MachineName = message.MachineName;
-                  session.State = SessionState.Open;
+                  session.State = SessionState.Active;
                   return null; // no other message is necessary
               }
           }

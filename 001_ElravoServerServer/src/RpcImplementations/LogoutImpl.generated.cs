@@ -18,10 +18,10 @@ namespace Elravo.Server.Server.RpcImplementations
       new CloseProjectImpl(this).IncludePayload();
       if (Session.User != null)
       {
-          Session.State = AlteTec.Rpc.SessionState.ClosingDown;
-          Aws.Database.LogEvent(Elravo.Server.Shared.Rows.ServerEventType.Logout, Session.User, null, string.Format("User '{0}' logged out", Session.User.ToString()), null);
+          Session.State = AlteTec.Rpc.SessionState.ToBeInvalidated;
+          Aws.Database.LogEvent(Elravo.Server.Shared.Rows.ServerEventType.UserLogout, Session.User, null, string.Format("User '{0}' logged out", Session.User.ToString()), null);
           Elravo.Server.Shared.Messages.ClientNotifyEventMessage lMessage = new Elravo.Server.Shared.Messages.ClientNotifyEventMessage(Aws);
-          lMessage.EventType = Elravo.Server.Shared.Messages.ClientNotificationEventType.UserDisconnectionEvent;
+          lMessage.EventType = Elravo.Server.Shared.Messages.ClientNotificationEventType.UserLogoff;
           lMessage.UserName = Session.User.DisplayName;
           lMessage.GuidRef = Session.User.Guid;
           this.Aws.BroadcastToAllButMe(Context, lMessage);

@@ -199,9 +199,7 @@ namespace Elravo.Server.Server.RpcImplementations
 
             // build a new lock claim for all users as they don't know about the new parts yet
             List<Guid> lAdded; List<Guid> lRemoved;
-            // The out arguments are given in the order (removed, added), the reverse of
-            // CheckRefreshAllowed, so lRemoved gets the second list the method yields and lAdded
-            // the first.
+            // lRemoved gets the parts only the stored info has, lAdded those only the pending one has.
             lOldInfo.CalculateDifference( Aws.PartitioningContext.PendingPartitionInfo, out lRemoved, out lAdded );
             foreach (Guid lPartId in lRemoved)
             {
@@ -216,7 +214,7 @@ namespace Elravo.Server.Server.RpcImplementations
                 PartitionStateNotificationMessage lNotification = new PartitionStateNotificationMessage( Aws )
                 {
                     Lock = lUnlockOldPartition,
-                    EventType = PartitionStateType.PartitionUnlocked,
+                    EventType = PartitionStateType.Unclaimed,
                     HasChanges = true
                 };
 
@@ -249,7 +247,7 @@ namespace Elravo.Server.Server.RpcImplementations
                     PartitionStateNotificationMessage lNotification = new PartitionStateNotificationMessage(Aws)
                     {
                         Lock = lClaimNewPartition,
-                        EventType = PartitionStateType.PartitionClaimed
+                        EventType = PartitionStateType.Claimed
                     };
                     // Two notifications are sent on purpose: one shows the claim, the second
                     // refreshes the colouring of the new part.
@@ -258,7 +256,7 @@ namespace Elravo.Server.Server.RpcImplementations
                     lNotification = new PartitionStateNotificationMessage( Aws )
                     {
                         Lock = lClaimNewPartition,
-                        EventType = PartitionStateType.PartitionLocked
+                        EventType = PartitionStateType.Claimed
                     };
                     Aws.BroadcastToAllProjectMembersButMe( mContext, lClaimNewPartition.IdProject, lNotification );
 
@@ -284,7 +282,7 @@ namespace Elravo.Server.Server.RpcImplementations
                     PartitionStateNotificationMessage lNotif = new PartitionStateNotificationMessage( Aws )
                     {
                         Lock = lLock,
-                        EventType = PartitionStateType.ClaimReleased,
+                        EventType = PartitionStateType.Unclaimed,
                         HasChanges = true
                     };
 

@@ -345,7 +345,7 @@ namespace Elravo.Reporting.XmlContentExport.Converters
 			// These checks are independent ifs; a value matches at most one since the types are
 			// disjoint.
 			if(value is bool)
-				aContext.WriteBoolean(aTrait.GetCmtTechnicalName(), hasUserProperty ? value as bool? : null);
+				aContext.WriteBoolean(aTrait.GetCmtTechnicalName(), hasUserProperty ? value as bool? : null, true);
 			if(value is double)
 				aContext.WriteNumber(aTrait.GetCmtTechnicalName(), hasUserProperty ? value : null);
 			if (value is int)

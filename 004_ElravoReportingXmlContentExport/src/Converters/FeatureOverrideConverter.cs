@@ -2,6 +2,7 @@
 
 using System;
 using Elravo.Models;
+using Elravo.ModelFramework;
 using Elravo.Models.General.ModelCustomization;
 using Elravo.Utils;
 using Elravo.Models.General.ModelCustomization.Tools;

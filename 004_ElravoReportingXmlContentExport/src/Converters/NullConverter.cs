@@ -38,7 +38,6 @@ namespace Elravo.Reporting.XmlContentExport.Converters
     [ExportClass(typeof(Pin), Exportable = false)]
     [ExportClass(typeof(FeatureStorage), Exportable = false)]
     [ExportClass(typeof(WorldPoint), Exportable = false)]
-    [ExportClass(typeof(Journey), Exportable = false)]
     [ExportClass(typeof(JourneySettings), Exportable = false)]
     [ExportClass(typeof(JourneyPoint), Exportable = false)]
     [ExportClass(typeof(JourneyPointSettings), Exportable = false)]

@@ -68,6 +68,14 @@ namespace AlteTec.Rpc
 		public static readonly RpcStatusCode Underlicensed = new RpcStatusCode(605, "Underlicensed");
 
 		/// <summary>
+		/// Partitioning: the client's partitions differ from the server's; no partitioning info
+		/// is stored yet; another session is partitioning.
+		/// </summary>
+		public static readonly RpcStatusCode NeedsFullUpdate = new RpcStatusCode(401, "NeedsFullUpdate");
+		public static readonly RpcStatusCode NeedExclusiveModeToCleanup = new RpcStatusCode(402, "NeedExclusiveModeToCleanup");
+		public static readonly RpcStatusCode CantEnterPartitioningMode = new RpcStatusCode(403, "CantEnterPartitioningMode");
+
+		/// <summary>
 		/// Registers each public static field of type RpcStatusCode. Reflection gives no guaranteed
 		/// field order, so two fields sharing a value leave an unpredictable winner.
 		/// </summary>

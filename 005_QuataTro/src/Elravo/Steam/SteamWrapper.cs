@@ -314,10 +314,10 @@ namespace Elravo.Steam
 		/// Returns null when the major version is "2" and the owned ids lack 230791. Otherwise it
 		/// builds the license document.
 		/// </summary>
-		public static Tools.Licensing.LicenseManifest CreateManifest()
+		public static QuataTro.Licensing.LicenseManifest CreateManifest()
 		{
 			List<UInt32> ids = GetAppIds();
-			if (Tools.Licensing.Nls.NlsConnector.MajorVersion == "2" &&
+			if (QuataTro.Licensing.Nls.NlsConnector.MajorVersion == "2" &&
 				!ids.Contains(230791u))
 			{
 				return null;
@@ -348,14 +348,14 @@ namespace Elravo.Steam
 			// "SUA-0000000000000001".
 			licensee.AddNode(new QmlElementNode("CustNo", "Value", string.Format("SUA-{0:X16}", GetSteamId())));
 
-			licenses.AddNode(CreateLic(Tools.Licensing.LicenseGlobals.ElravoDraftSEGuid, "Product"));
-			licenses.AddNode(CreateLic(Tools.Licensing.LicenseGlobals.XmlExport, "Component"));
-			licenses.AddNode(CreateLic(Tools.Licensing.LicenseGlobals.XlsxExport, "Component"));
+			licenses.AddNode(CreateLic(QuataTro.Licensing.LicenseGlobals.ElravoDraftSEGuid, "Product"));
+			licenses.AddNode(CreateLic(QuataTro.Licensing.LicenseGlobals.XmlExport, "Component"));
+			licenses.AddNode(CreateLic(QuataTro.Licensing.LicenseGlobals.XlsxExport, "Component"));
 
 			// The CommercialUse component is added only when 230790 is not among the owned ids.
 			if (!ids.Contains(230790u))
 			{
-				licenses.AddNode(CreateLic(Tools.Licensing.LicenseGlobals.CommercialUse, "Component"));
+				licenses.AddNode(CreateLic(QuataTro.Licensing.LicenseGlobals.CommercialUse, "Component"));
 			}
 
 			return new QuataTro.Licensing.LicenseManifest(doc);

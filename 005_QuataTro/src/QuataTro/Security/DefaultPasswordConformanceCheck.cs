@@ -145,7 +145,7 @@ namespace QuataTro.Security
                 return false;
             }
             
-            string lPassword = Utils.StaticUtils.StringUtils.SecureStringToString(aPassword);
+            string lPassword = Elravo.Utils.StaticUtils.StringUtils.SecureStringToString(aPassword);
 
             if(lPassword.IndexOfAny(this.mInvalidCharacters.ToCharArray()) != -1)
             {

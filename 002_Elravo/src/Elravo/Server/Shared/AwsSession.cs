@@ -75,11 +75,11 @@ namespace Elravo.Server.Shared
       QmlNodeList propertyNodes = aRoot.SelectNodes();
 
       // Nodes whose Type attribute is missing (read as -1) or outside the range 0 to just below
-      // Reserved are dropped.
+      // _Count are dropped.
       foreach (QmlElementNode propertyNode in propertyNodes)
       {
         int attrType = propertyNode.Attributes["Type", -1];
-        if (attrType >= 0 && attrType < (int)PropertyType.Reserved)
+        if (attrType >= 0 && attrType < (int)PropertyType._Count)
         {
           PropertyValue propertyValue = new PropertyValue();
 

@@ -16,5 +16,6 @@ namespace Elravo.Server.Shared.Messages
         ClientDisconnect,
         UserDeactivated,
         ProjectDeactivated,
+        ClaimKick,
     }
 }

@@ -38,7 +38,7 @@ namespace Elravo.Server.Shared.Messages
       : base( aProcessor, CommandName )
     {
       // Raised priority for notifications fanned out to other clients.
-      Priority = MessagePriority.Higher;
+      Priority = MessagePriority.Urgent;
     }
   }
 

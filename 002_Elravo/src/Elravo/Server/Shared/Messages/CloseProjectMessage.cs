@@ -21,6 +21,11 @@ namespace Elravo.Server.Shared.Messages
     private const string cSaveFileVersion = "SVer";
 
     /// <summary>
+    /// The highest id the client has handed out in the project. Defaults to 0.
+    /// </summary>
+    private const string cMaxId = "MaxId";
+
+    /// <summary>
     /// Gets or sets the project guid.
     /// </summary>
     /// <value>The project guid.</value>
@@ -61,6 +66,16 @@ namespace Elravo.Server.Shared.Messages
     {
       get { return Properties[cSaveFileVersion, 0]; }
       set { Properties[cSaveFileVersion] = string.Format( "{0}", value ); }
+    }
+
+    /// <summary>
+    /// Gets or sets the highest id the client has handed out, which the server keeps per client.
+    /// </summary>
+    /// <value>The highest used id.</value>
+    public int MaxId
+    {
+      get { return Properties[cMaxId, 0]; }
+      set { Properties[cMaxId] = string.Format( "{0}", value ); }
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace Elravo.Server.Shared.Messages
     public QmlDocument ExtraParams
     {
       // Created on first access, so reading it never returns null unless null was assigned.
-      get { return mExtraParams ?? ( mExtraParams = CreateQmlDocument( cParam ) ); }
+      get { return mExtraParams ?? ( mExtraParams = CreateQmlDocument( cParam, false ) ); }
       set { mExtraParams = value; }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using AlteTec.Message;
 using AlteTec.Processors;
 using Elravo.Utils.Data;
@@ -37,6 +38,16 @@ namespace Elravo.Server.Shared.Messages
     private const string cAsApi = "Api";
 
     /// <summary>
+    /// Property holding the token that tells apart several clients on one machine.
+    /// </summary>
+    private const string cMachineToken = "MTk";
+
+    /// <summary>
+    /// Property holding the password encrypted with the server's session key (base64).
+    /// </summary>
+    private const string cEncryptedPassword = "EPwd";
+
+    /// <summary>
     /// Gets or sets the name of the user.
     /// </summary>
     /// <value>The name of the user.</value>
@@ -73,6 +84,31 @@ namespace Elravo.Server.Shared.Messages
     {
       get { return Properties[cAsApi, false]; }
       set { Properties[cAsApi] = value ? "1" : "0"; }
+    }
+
+    /// <summary>
+    /// Gets or sets the token of the client on its machine; <c>null</c> when not sent.
+    /// </summary>
+    /// <value>The machine token.</value>
+    public string MachineToken
+    {
+      get { return Properties[cMachineToken, (string)null]; }
+      set { Properties[cMachineToken] = value; }
+    }
+
+    /// <summary>
+    /// Gets or sets the password encrypted for the server, used for directory service accounts;
+    /// <c>null</c> when not sent.
+    /// </summary>
+    /// <value>The encrypted password.</value>
+    public byte[] EncryptedPassword
+    {
+      get
+      {
+        string lValue = Properties[cEncryptedPassword, (string)null];
+        return lValue != null ? Convert.FromBase64String( lValue ) : null;
+      }
+      set { Properties[cEncryptedPassword] = value != null ? Convert.ToBase64String( value ) : null; }
     }
 
     /// <summary>

@@ -73,7 +73,7 @@ namespace Elravo.Server.Shared.Messages
     public PartitionStateNotificationMessage( ProcessorBase aProcessor )
       : base( aProcessor, CommandName )
     {
-      Priority = MessagePriority.High;
+      Priority = MessagePriority.Urgent;
       HasChanges = true;
     }
 

@@ -1,8 +1,11 @@
+using Elravo.Server.Shared.Attributes;
+
 namespace Elravo.Server.Shared.Rows
 {
   /// <summary>
   /// Class for a blob table.
   /// </summary>
+  [DBTable( "Blobs" )]
   public class Blob : Row<Blob>
   {
     #region Type property - pre-fetched

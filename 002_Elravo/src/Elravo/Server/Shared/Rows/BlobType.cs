@@ -6,5 +6,6 @@ namespace Elravo.Server.Shared.Rows
     public enum BlobType
     {
         ProjectIcon = 1,
+        PartitioningColoring = 2,
     }
 }

@@ -1,10 +1,12 @@
 using System;
+using Elravo.Server.Shared.Attributes;
 
 namespace Elravo.Server.Shared.Rows
 {
   /// <summary>
   /// Class for a lock table.
   /// </summary>
+  [DBTable( "Locks" )]
   public class Lock : Row<Lock>, IComparable
   {
     #region IdProject property - pre-fetched

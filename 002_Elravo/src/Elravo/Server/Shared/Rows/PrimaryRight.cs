@@ -1,10 +1,12 @@
 using System;
+using Elravo.Server.Shared.Attributes;
 
 namespace Elravo.Server.Shared.Rows
 {
     /// <summary>
     /// Links one user to one project with a right level.
     /// </summary>
+    [DBTable( "PrimaryRights" )]
     public class PrimaryRight : Row<PrimaryRight>
     {
         public Guid IdProject { get; set; }

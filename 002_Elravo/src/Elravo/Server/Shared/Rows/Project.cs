@@ -1,11 +1,13 @@
 using System;
 using Elravo.Utils.Qml;
+using Elravo.Server.Shared.Attributes;
 
 namespace Elravo.Server.Shared.Rows
 {
     /// <summary>
     /// Project row; members marked IsCalculated are derived values, not stored columns.
     /// </summary>
+    [DBTable( "Projects" )]
     public class Project : Row<Project>
     {
         public bool Active { get; set; }

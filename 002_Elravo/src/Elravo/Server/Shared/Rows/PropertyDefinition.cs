@@ -1,5 +1,8 @@
+using Elravo.Server.Shared.Attributes;
+
 namespace Elravo.Server.Shared.Rows
 {
+  [DBTable( "PropertyDefinitions" )]
   public class PropertyDefinition : Row<PropertyDefinition>
   {
     #region Name property - pre-fetched

@@ -1,6 +1,7 @@
 using System;
 using Elravo.Server.Shared.Interfaces;
 using Elravo.Utils.Qml;
+using Elravo.Server.Shared.Attributes;
 
 
 namespace Elravo.Server.Shared.Rows
@@ -8,6 +9,7 @@ namespace Elravo.Server.Shared.Rows
   /// <summary>
   /// Represents a PropertyValue
   /// </summary>
+  [DBTable( "PropertyValues" )]
   public class PropertyValue : Row<PropertyValue>
   {
     /// <summary>

@@ -1,7 +1,9 @@
 using System;
+using Elravo.Server.Shared.Attributes;
 
 namespace Elravo.Server.Shared.Rows
 {
+  [DBTable( "ServerEvents" )]
   public class ServerEvent : Row<ServerEvent>
   {
     #region Type property - pre-fetched

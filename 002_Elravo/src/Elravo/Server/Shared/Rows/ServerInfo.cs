@@ -1,4 +1,5 @@
 using System;
+using Elravo.Server.Shared.Attributes;
 
 namespace Elravo.Server.Shared.Rows
 {
@@ -6,6 +7,7 @@ namespace Elravo.Server.Shared.Rows
   /// Contains the information that the client gets as a response to a GetServerInfo message.
   /// There's a special row for this info, and its row GUID is always the same.
   /// </summary>
+  [DBTable( "ServerInfo" )]
   public class ServerInfo : Row<ServerInfo>
   {
     public ServerInfo()

@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Text;
 using QuataTro.Licensing;
 using Elravo.Utils.Logger;
+using Elravo.Server.Shared.Attributes;
 
 namespace Elravo.Server.Shared.Rows
 {
     /// <summary>
     /// User row; sorted by DisplayName through CompareTo.
     /// </summary>
+    [DBTable( "Users" )]
     public class User : Row<User>, IComparable
     {
         public bool Active { get; set; }

@@ -1,0 +1,18 @@
+using Elravo.Server.Shared.Rows;
+
+namespace Elravo.Server.Server.Database
+{
+    /// <summary>
+    /// One client access licence type the server hands to its users (UserLicense.IdLicense refers to
+    /// its Guid).
+    /// </summary>
+    public class ClientAccessLicense : Row<ClientAccessLicense>
+    {
+        public string DisplayName { get; set; }
+        public static PropertyInfoEx DisplayNameProperty { get { return Properties["DisplayName"]; } }
+
+        public ClientAccessLicense() : base()
+        {
+        }
+    }
+}

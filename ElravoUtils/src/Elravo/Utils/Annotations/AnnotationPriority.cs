@@ -1,0 +1,10 @@
+namespace Elravo.Utils.Annotations
+{
+    /// <summary>
+    /// The urgency of an annotation.
+    /// </summary>
+    public enum AnnotationPriority
+    {
+        Medium
+    }
+}

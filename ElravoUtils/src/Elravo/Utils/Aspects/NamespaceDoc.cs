@@ -1,0 +1,9 @@
+namespace Elravo.Utils.Aspects
+{
+	/// <summary>
+	/// Keeps the namespace that the XML export plug-in (004) imports; it uses no type from it.
+	/// </summary>
+	internal static class NamespaceDoc
+	{
+	}
+}

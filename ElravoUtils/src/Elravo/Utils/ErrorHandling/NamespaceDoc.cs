@@ -1,0 +1,9 @@
+namespace Elravo.Utils.ErrorHandling
+{
+	/// <summary>
+	/// Keeps the namespace that the comm layer (006, AclServer.cs) imports; it uses no type from it.
+	/// </summary>
+	internal static class NamespaceDoc
+	{
+	}
+}
