@@ -70,6 +70,7 @@ namespace Elravo.Server.Server
             Logger.Info("Listening on {0}", ListenerAddress);
 
             Scheduler.AddJob(new LicenseUpdaterJob(Aws));
+            Scheduler.AddJob(new LdapConnector(Aws) { Name = LdapConnector.JobName });
             // the SVN auth update also finds the internal SVN server GetInfo reports
             Aws.Scheduler = Scheduler;
             Aws.ScheduleSvnAuthUpdate();

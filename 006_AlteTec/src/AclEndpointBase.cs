@@ -46,9 +46,26 @@ namespace AlteTec
     /// </summary>
     public void AttachReader()
     {
-      // wrap DataStream so that closing the reader leaves it open
-      mReader = new StreamReader(new NonClosingStreamWrapper(DataStream), Encoding.UTF8, false, 1
+      // wrap DataStream so that closing the reader leaves it open; it is read byte by byte, as a
+      // StreamReader buffers at least 128 bytes and would swallow what follows the line (the TLS
+      // handshake after STARTTLS)
+      mReader = new StreamReader(new ByteWiseStream(DataStream), Encoding.UTF8, false, 1
       );
+    }
+
+    /// <summary>
+    /// Hands out at most one byte per read.
+    /// </summary>
+    private class ByteWiseStream : NonClosingStreamWrapper
+    {
+      public ByteWiseStream(Stream aInner) : base(aInner)
+      {
+      }
+
+      public override int Read(byte[] aBuffer, int aOffset, int aCount)
+      {
+        return base.Read(aBuffer, aOffset, aCount > 1 ? 1 : aCount);
+      }
     }
 
     /// <summary>

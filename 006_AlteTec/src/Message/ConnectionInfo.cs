@@ -73,7 +73,7 @@ namespace AlteTec.Message
         {
             int bytesRead = 0;
             // Loops until all aLength bytes are read. A partial read moves the offset forward, and
-            // a zero-byte read sleeps 1 ms before retrying.
+            // a zero-byte read means the peer closed the connection.
             while (!mShutdownConnection)
             {
                 try
@@ -83,7 +83,10 @@ namespace AlteTec.Message
                         return true;
                     
                     if (bytesRead == 0)
-                        Thread.Sleep(1);
+                    {
+                        CloseConnection(null);
+                        break;
+                    }
                     aOffset += bytesRead;
                     aLength -= bytesRead;
                 }

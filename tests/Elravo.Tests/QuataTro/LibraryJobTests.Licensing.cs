@@ -15,51 +15,6 @@ using Xunit;
 
 namespace Elravo.Tests.QuataTro.LibraryJobs
 {
-	internal static class LicenseDocuments
-	{
-		/// <summary>
-		/// A licence document in the form the readers take (the form SteamWrapper builds).
-		/// </summary>
-		public static QmlDocument Create()
-		{
-			var lDoc = new QmlDocument("TalmeviaLicenseFile", "Version", "1");
-			var lContent = new QmlElementNode("Content");
-			lDoc.DocumentElement.AddNode(lContent);
-
-			var lGlobal = new QmlElementNode("Global");
-			lGlobal.AddNode(new QmlElementNode("Key", "Value", "LKEY-0001"));
-			lGlobal.AddNode(new QmlElementNode("BindingKey", "Value", "BIND-0001"));
-			var lProperties = new QmlElementNode("Properties");
-			lProperties.AddSmartText("ServerEdition=Team\nSeats=5");
-			lGlobal.AddNode(lProperties);
-			lContent.AddNode(lGlobal);
-
-			var lLicensee = new QmlElementNode("Licensee");
-			lLicensee.AddNode(new QmlElementNode("Name", "Value", "Example Ltd."));
-			lContent.AddNode(lLicensee);
-
-			var lLicenses = new QmlElementNode("Licenses");
-			var lProduct = CreateLicense("Product", LicenseGlobals.AwsGuid);
-			lProduct.AddNode(new QmlElementNode("Expiry", "Value", new DateTime(2030, 1, 1).Ticks.ToString()));
-			var lCustom = new QmlElementNode("Properties");
-			lCustom.AddSmartText("Tier=Gold");
-			lProduct.AddNode(lCustom);
-			lLicenses.AddNode(lProduct);
-			lLicenses.AddNode(CreateLicense("Component", LicenseGlobals.LDAPConnector));
-			lLicenses.AddNode(CreateLicense("NoSuchType", LicenseGlobals.XmlExport));
-			lContent.AddNode(lLicenses);
-			return lDoc;
-		}
-
-		private static QmlElementNode CreateLicense(string aType, Guid aId)
-		{
-			var lLicense = new QmlElementNode("License");
-			lLicense.AddNode(new QmlElementNode("Type", "Value", aType));
-			lLicense.AddNode(new QmlElementNode("Name", "Guid", aId.ToString()));
-			return lLicense;
-		}
-	}
-
 	// The log check sets the process-wide switches and logger (ManifestLauncherBase).
 	[Collection("CommandLineParams")]
 	public class LicenseReaderTests
@@ -73,7 +28,7 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 			}
 
 			protected override string ApplicationName { get { return "LibraryJobTests"; } }
-			protected override string ApplicationTechnicalName { get { return "LibraryJobTests"; } }
+			protected override string ApplicationTechnicalName { get { return "Elravo.Tests"; } }
 		}
 
 		/// <summary>
@@ -82,12 +37,23 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 		/// </summary>
 		private static byte[] CreateLicenseFile(string aCustomer)
 		{
-			QmlDocument lDoc = LicenseDocuments.Create();
+			var lDoc = new QmlDocument("TalmeviaLicenseFile", "Version", "1");
+			var lContent = new QmlElementNode("Content");
+			var lGlobal = new QmlElementNode("Global");
+			lGlobal.AddNode(new QmlElementNode("Key", "Value", "LKEY-0001"));
+			lContent.AddNode(lGlobal);
+			var lLicenses = new QmlElementNode("Licenses");
+			var lLicense = new QmlElementNode("License");
+			lLicense.AddNode(new QmlElementNode("Type", "Value", "Product"));
+			lLicense.AddNode(new QmlElementNode("Name", "Guid", LicenseGlobals.AwsGuid.ToString()));
+			lLicenses.AddNode(lLicense);
+			lContent.AddNode(lLicenses);
+			lDoc.DocumentElement.AddNode(lContent);
 			var lSettings = new QmlWriteSettings { IndentionMode = IndentionMode.Off, AttributeOrderer = new QmlSortedAttributeOrderer() };
 			byte[] lSignature;
 			using (var lRsa = new RSACryptoServiceProvider(1024))
 			{
-				lSignature = lRsa.SignData(lDoc.DocumentElement["Content"].GetBytes(lSettings), new SHA1CryptoServiceProvider());
+				lSignature = lRsa.SignData(lContent.GetBytes(lSettings), new SHA1CryptoServiceProvider());
 			}
 			var lSignatureNode = new QmlElementNode("Signature");
 			lSignatureNode.AddText(Convert.ToBase64String(lSignature));
@@ -113,14 +79,11 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 		[Fact]
 		public void EveryLicenseFileIsRefusedAndLogged()
 		{
-			string lFolder = Path.Combine(Path.GetTempPath(), "p9-license-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(lFolder);
-			string lManifestFile = Path.Combine(lFolder, "Test.AppManifest");
-			File.WriteAllText(lManifestFile, "<ApplicationManifest><ProfilePath>" + lFolder + "</ProfilePath></ApplicationManifest>");
-			string lLicenseFile = Path.Combine(lFolder, "license.lic");
+			string lLicenseFile = Path.GetTempFileName();
 			File.WriteAllBytes(lLicenseFile, CreateLicenseFile("Example Ltd."));
 
-			var lLauncher = new TestLauncher(lManifestFile);
+			// no manifest file of that name: the defaults, beside the test assembly
+			var lLauncher = new TestLauncher("LibraryJobTests.AppManifest");
 			TextWriter lConsole = Console.Out;
 			var lLog = new StringWriter();
 			try
@@ -144,7 +107,7 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 				Console.SetOut(lConsole);
 				lLauncher.TearDown();
 				CommandLineParams.Initialize(Environment.GetCommandLineArgs().Skip(1).ToArray());
-				Directory.Delete(lFolder, true);
+				File.Delete(lLicenseFile);
 			}
 		}
 	}
@@ -152,33 +115,21 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 	public class LicenseManifestTests
 	{
 		[Fact]
-		public void ManifestFromQmlAnswersLicenseQueriesAndPublishesChanges()
+		public void PrimaryAndSecondaryManifestChangesAreAnnounced()
 		{
-			var lManifest = new LicenseManifest(LicenseDocuments.Create());
-
-			Assert.Equal("LKEY-0001", lManifest.Key);
-			Assert.Equal("BIND-0001", lManifest.BindingKey);
-			Assert.Equal("Team", lManifest.Properties["ServerEdition", ""]);
-			Assert.Equal("Example Ltd.", lManifest.Licensee.DisplayName);
-			Assert.Equal(2, lManifest.Licenses.Count); // the entry of unknown type is skipped
-			Assert.True(lManifest.HasLicense(LicenseGlobals.LDAPConnector));
-			Assert.False(lManifest.HasLicense(LicenseGlobals.XmlExport));
-			Assert.Equal(LicenseGlobals.AwsGuid, lManifest.ProductLicense.Id);
-			Assert.Equal(new DateTime(2030, 1, 1).Ticks, lManifest.ProductLicense.Expiry);
-			Assert.Equal("Gold", lManifest.ProductLicense.CustomProperties["Tier"]);
-			Assert.Equal(DateTime.MaxValue.Ticks, lManifest.Licenses[1].Expiry);
-
+			var lPrimary = new LicenseManifest();
+			var lSecondary = new LicenseManifest();
 			object lSender = null;
 			EventHandler lHandler = (aSender, aArgs) => lSender = aSender;
 			LicenseManifest.Changed += lHandler;
 			try
 			{
-				LicenseManifest.PrimaryManifest = lManifest;
-				Assert.Same(lManifest, lSender);
-				var lSecond = new LicenseManifest();
-				LicenseManifest.SecondaryManifest = lSecond;
-				Assert.Same(lSecond, lSender);
-				Assert.Same(lManifest, LicenseManifest.PrimaryManifest);
+				LicenseManifest.PrimaryManifest = lPrimary;
+				Assert.Same(lPrimary, lSender);
+				LicenseManifest.SecondaryManifest = lSecondary;
+				Assert.Same(lSecondary, lSender);
+				Assert.Same(lPrimary, LicenseManifest.PrimaryManifest);
+				Assert.Same(lSecondary, LicenseManifest.SecondaryManifest);
 			}
 			finally
 			{

@@ -111,9 +111,10 @@ namespace Elravo.ServiceApi
 			}
 			mStartedEvent.Set();
 
-			while (mStarted && !mStopRequested)
+			// after a failed start the thread waits for Stop, so StopWork follows the manager's StartFailed
+			while (!mStopRequested)
 			{
-				DateTime lNext = Scheduler.RunDueJobs(DateTime.UtcNow);
+				DateTime lNext = mStarted ? Scheduler.RunDueJobs(DateTime.UtcNow) : DateTime.MaxValue;
 				DateTime lNow = DateTime.UtcNow;
 				TimeSpan lWait = lNext <= lNow ? TimeSpan.Zero : (lNext - lNow < cMaxWait ? lNext - lNow : cMaxWait);
 				mWakeEvent.WaitOne(lWait);

@@ -26,7 +26,7 @@ namespace Elravo.Utils.Logger
 		/// <summary>
 		/// The source written with each entry; null for none.
 		/// </summary>
-		public string Name { get; protected set; }
+		protected string Name { get; set; }
 
 		#endregion
 

@@ -1,0 +1,270 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using AlteTec.Message;
+using AlteTec.Rpc;
+using Elravo.Server.Server.Database;
+using Elravo.Server.Shared;
+using Elravo.Server.Shared.Messages;
+using Elravo.Server.Shared.Rows;
+using Elravo.Utils.StaticUtils;
+using QuataTro.Licensing.Nls;
+using Xunit;
+
+namespace Elravo.Tests.Server
+{
+	public class ServerStartTests
+	{
+		private static void AssertStatus(RpcStatusCode aExpected, RpcMessage aAnswer)
+		{
+			Assert.True(aExpected.Value == aAnswer.StatusCode.Value, aAnswer.StatusCode.Name + ": " + aAnswer.ErrorText);
+		}
+
+		private static T ReadRow<T>(RpcMessage aAnswer) where T : Row<T>, new()
+		{
+			T lRow = new T();
+			lRow.ReadFromQml(aAnswer.Content[typeof(T).Name]);
+			return lRow;
+		}
+
+		#region The program
+
+		[Fact]
+		public void ProgramCreatesItsDatabaseListensAndStopsOnSigterm()
+		{
+			string lHome = Path.Combine(Path.GetTempPath(), "elravo-prg-" + Guid.NewGuid().ToString("N"));
+			string lProfile = Path.Combine(lHome, "Elravo", "ElravoServer");
+			int lPort = ServerFixture.GetFreePort();
+			try
+			{
+				string lFirstGuid = RunProgram(lHome, lPort);
+				Assert.True(File.Exists(Path.Combine(lProfile, Database.FileName)));
+				Assert.NotEmpty(Directory.GetFiles(Path.Combine(lProfile, "Logs"), "CommLog-*.log"));
+
+				// the second start reopens the same database
+				Assert.Equal(lFirstGuid, RunProgram(lHome, lPort));
+			}
+			finally
+			{
+				if (Directory.Exists(lHome))
+				{
+					Directory.Delete(lHome, true);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs ElravoServer.exe -con with the profile under aHome, asks it for its server guid and
+		/// stops it with SIGTERM.
+		/// </summary>
+		private static string RunProgram(string aHome, int aPort)
+		{
+			ProcessStartInfo lStart = new ProcessStartInfo("mono", string.Format("\"{0}\" -con -commlog -listenport={1}", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ElravoServer.exe"), aPort))
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+			};
+			lStart.EnvironmentVariables["XDG_CONFIG_HOME"] = aHome;
+			StringBuilder lOutput = new StringBuilder();
+			using (Process lProcess = Process.Start(lStart))
+			{
+				lProcess.OutputDataReceived += (aSender, aArgs) => { lock (lOutput) lOutput.AppendLine(aArgs.Data); };
+				lProcess.ErrorDataReceived += (aSender, aArgs) => { lock (lOutput) lOutput.AppendLine(aArgs.Data); };
+				lProcess.BeginOutputReadLine();
+				lProcess.BeginErrorReadLine();
+				try
+				{
+					string lGuid;
+					using (ServerClient lClient = ConnectWithRetry(lProcess, aPort, lOutput))
+					{
+						RpcMessage lInfo = lClient.GetInfo();
+						lClient.AssertOk(lInfo);
+						lGuid = lInfo.GetProperties()[AwsGlobals.PropName_ServerGuid].ValueText;
+					}
+
+					Process.Start("kill", "-TERM " + lProcess.Id).WaitForExit();
+					Assert.True(lProcess.WaitForExit(30000), "no exit on SIGTERM");
+					lProcess.WaitForExit();
+					Assert.Equal(0, lProcess.ExitCode);
+					lock (lOutput)
+					{
+						Assert.Contains("Listening on tcp://0.0.0.0:" + aPort, lOutput.ToString());
+					}
+					return lGuid;
+				}
+				finally
+				{
+					if (!lProcess.HasExited)
+					{
+						lProcess.Kill();
+					}
+				}
+			}
+		}
+
+		private static ServerClient ConnectWithRetry(Process aProcess, int aPort, StringBuilder aOutput)
+		{
+			DateTime lEnd = DateTime.UtcNow.AddSeconds(60);
+			while (true)
+			{
+				try
+				{
+					return new ServerClient("127.0.0.1", aPort);
+				}
+				catch (Exception e)
+				{
+					if (aProcess.HasExited || DateTime.UtcNow > lEnd)
+					{
+						lock (aOutput)
+						{
+							throw new InvalidOperationException("The program did not answer:\n" + aOutput, e);
+						}
+					}
+					Thread.Sleep(250);
+				}
+			}
+		}
+
+		#endregion
+
+		#region GetInfo
+
+		[Fact]
+		public void GetInfoAnswersWithoutLoginPlainWithVersionAndExtended()
+		{
+			using (ServerFixture lServer = new ServerFixture())
+			{
+				ServerClient lClient = lServer.Connect();
+
+				RpcMessage lPlain = lClient.GetInfo();
+				lClient.AssertOk(lPlain);
+				Assert.Equal(0, ReadRow<ServerInfo>(lPlain).DbSchemaVersion);
+				AwsPropertyDictionary lProperties = lPlain.GetProperties();
+				Assert.Equal("2.2.0", lProperties[AwsGlobals.PropName_MinimumClientVersion].ValueText);
+				Assert.Equal(new Guid(lProperties[AwsGlobals.PropName_ServerGuid].ValueText), lServer.Aws.Database.GetPropertyValue(Elravo.Server.Server.ServerConsts.ServerGuidPropGuid, false).AsGuid());
+				Assert.False(lProperties.ContainsKey(AwsGlobals.PropName_DbPath));
+				// the session's public key, as CSP blob
+				new RSACryptoServiceProvider().ImportCspBlob(Convert.FromBase64String(lProperties["PubKey"].ValueText));
+
+				Assert.Equal(Database.SchemaVersion, ReadRow<ServerInfo>(lClient.GetInfo(AwsGlobals.PropName_ClientVersion)).DbSchemaVersion);
+
+				AwsPropertyDictionary lExtended = lClient.GetInfo(AwsGlobals.PropName_ClientVersion, AwsGlobals.PropName_Extended).GetProperties();
+				Assert.Equal(lServer.DatabasePath, lExtended[AwsGlobals.PropName_DbPath].ValueText);
+				Assert.Equal(new FileInfo(lServer.DatabasePath).Length, lExtended[AwsGlobals.PropName_DbSize].ValueInteger);
+				Assert.Equal(1, lExtended[AwsGlobals.PropName_TotalUserCount].ValueInteger);
+				Assert.Equal(1, lExtended[AwsGlobals.PropName_ActiveUserCount].ValueInteger);
+				Assert.Equal(0, lExtended[AwsGlobals.PropName_TotalProjectCount].ValueInteger);
+				Assert.Equal(IntPtr.Size * 8, lExtended[AwsGlobals.PropName_ServerBitCount].ValueInteger);
+			}
+		}
+
+		#endregion
+
+		#region Login and logout
+
+		[Fact]
+		public void AdminLoginAnswersTheUserAndIsBroadcast()
+		{
+			using (ServerFixture lServer = new ServerFixture())
+			{
+				ServerClient lOther = lServer.Connect();
+				ServerClient lAdmin = lServer.Connect();
+				DateTime lBefore = DateTime.UtcNow;
+
+				RpcMessage lAnswer = lAdmin.Login(User.ServerAdminUserName, ServerFixture.AdminPassword);
+				lAdmin.AssertOk(lAnswer);
+				User lUser = ReadRow<User>(lAnswer);
+				Assert.Equal(User.ServerAdminGuid, lUser.Guid);
+				Assert.Null(lUser.Password);
+				Assert.NotNull(lAnswer.Content[Elravo.Server.Server.ServerRpcImplementation.TagClientSettings]);
+				Assert.True(lServer.Aws.Database.FindUser(User.ServerAdminGuid).LastLoginTimestamp >= lBefore.AddSeconds(-1));
+
+				Assert.NotNull(lOther.WaitForEvent<ClientNotifyEventMessage>(e => e.EventType == ClientNotificationEventType.UserLogin && e.GuidRef == User.ServerAdminGuid));
+				Assert.NotNull(lAdmin.WaitForEvent<LicenseServerResponeNotificationMessage>(e => e.NlsStatusCode == NlsStatusCodes.Unregistered));
+				// the session is logged in: a second login on it is refused
+				AssertStatus(RpcStatusCodes.InvalidState, lAdmin.Login(User.ServerAdminUserName, ServerFixture.AdminPassword));
+			}
+		}
+
+		[Fact]
+		public void LoginRefusesWrongPasswordUnknownAndUnlicensedUsers()
+		{
+			using (ServerFixture lServer = new ServerFixture())
+			{
+				ServerClient lClient = lServer.Connect();
+				lServer.AddUser("anna", "secret");
+
+				AssertStatus(RpcStatusCodes.InvalidPassword, lClient.Login(User.ServerAdminUserName, "wrong"));
+				// without a licence only the server admin may log in
+				AssertStatus(RpcStatusCodes.NoLicense, lClient.Login("anna", "secret"));
+				AssertStatus(RpcStatusCodes.NoLicense, lClient.Login("nobody", "secret"));
+
+				lServer.SetLicense();
+				AssertStatus(RpcStatusCodes.UserNotFound, lClient.Login("nobody", "secret"));
+				AssertStatus(RpcStatusCodes.NoCAL, lClient.Login("anna", "secret"));
+			}
+		}
+
+		[Fact]
+		public void LicensedUserGetsItsClientIdWhileTheLicenceCountsHold()
+		{
+			using (ServerFixture lServer = new ServerFixture())
+			{
+				Guid lCal = Guid.NewGuid();
+				foreach (string lName in new[] { "anna", "ben" })
+				{
+					lServer.Aws.Database.InsertRow(new UserLicense { IdUser = lServer.AddUser(lName, "secret").Guid, IdLicense = lCal });
+				}
+				ServerClient lFirst = lServer.Connect();
+
+				lServer.SetLicense(lCal);
+				AssertStatus(RpcStatusCodes.Underlicensed, lFirst.Login("anna", "secret"));
+
+				lServer.SetLicense(lCal, lCal);
+				RpcMessage lAnswer = lFirst.Login("anna", "secret");
+				lFirst.AssertOk(lAnswer);
+				long lClientId = lAnswer.GetProperties()["ClientId"].ValueInteger;
+				Assert.True(lClientId > 0);
+				// the same user on the same machine keeps its client id
+				Assert.Equal(lClientId, lServer.Connect().Login("anna", "secret").GetProperties()["ClientId"].ValueInteger);
+			}
+		}
+
+		[Fact]
+		public void SecondAdminLoginFromTheSameMachineIsRefused()
+		{
+			using (ServerFixture lServer = new ServerFixture())
+			{
+				lServer.ConnectAsAdmin();
+
+				RpcMessage lAnswer = lServer.Connect().Login(User.ServerAdminUserName, ServerFixture.AdminPassword);
+				AssertStatus(RpcStatusCodes.LoginNotAllowed, lAnswer);
+				Assert.Equal(AwsGlobals.ReasonAccountUsed, lAnswer.ErrorTags[AwsGlobals.ReasonCode]);
+				Assert.Equal(NetUtils.GetMachineName(), lAnswer.ErrorTags[AwsGlobals.MachineName]);
+			}
+		}
+
+		[Fact]
+		public void LogoutIsBroadcastAndEndsTheLogin()
+		{
+			using (ServerFixture lServer = new ServerFixture())
+			{
+				ServerClient lOther = lServer.Connect();
+				ServerClient lAdmin = lServer.ConnectAsAdmin();
+
+				lAdmin.AssertOk(lAdmin.Logout());
+				Assert.NotNull(lOther.WaitForEvent<ClientNotifyEventMessage>(e => e.EventType == ClientNotificationEventType.UserLogoff && e.GuidRef == User.ServerAdminGuid));
+
+				// no longer logged in, and no longer in the way of a new admin login
+				AssertStatus(RpcStatusCodes.InvalidState, lAdmin.Logout());
+				lOther.AssertOk(lOther.Login(User.ServerAdminUserName, ServerFixture.AdminPassword));
+			}
+		}
+
+		#endregion
+	}
+}
