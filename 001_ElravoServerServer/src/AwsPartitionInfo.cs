@@ -85,7 +85,7 @@ namespace Elravo.Server.Server
         }
 
         /// <summary>
-        /// The hex MD5 of the bytes; equal partitionings give equal hashes.
+        /// The hex MD5 of the bytes (the partitions in their order).
         /// </summary>
         public string GetPartitionHash()
         {
