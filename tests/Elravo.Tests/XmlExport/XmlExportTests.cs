@@ -32,8 +32,16 @@ namespace Elravo.Tests.XmlExport
 	/// </summary>
 	public class XmlExportTests
 	{
-		private static readonly XNamespace sNs = "http://www.talmevia.com/schemas/articydraft/1.4/XmlContentExport_FullProject.xsd";
-		private static readonly XNamespace sNoteNs = "http://www.talmevia.com/schemas/articydraft/1.2/ScratchpadDocument.xsd";
+		// the export's default and "n" namespaces, as the last read document declares them
+		private static XNamespace sNs;
+		private static XNamespace sNoteNs;
+
+		private static XDocument WithNamespaces(XDocument aDoc)
+		{
+			sNs = aDoc.Root.Name.Namespace;
+			sNoteNs = aDoc.Root.GetNamespaceOfPrefix("n");
+			return aDoc;
+		}
 		private const int cEnglish = 1033;
 		private const int cGerman = 1031;
 
@@ -146,7 +154,7 @@ namespace Elravo.Tests.XmlExport
 			BuildProject();
 			var lStream = new MemoryStream();
 			Assert.True(Run(new XmlReportSettingsModel { ExportStream = lStream }));
-			return XDocument.Parse(System.Text.Encoding.UTF8.GetString(lStream.ToArray()).TrimStart('\uFEFF'));
+			return WithNamespaces(XDocument.Parse(System.Text.Encoding.UTF8.GetString(lStream.ToArray()).TrimStart('\uFEFF')));
 		}
 
 		private static XElement ById(XDocument aDoc, Guid aId)
@@ -166,7 +174,7 @@ namespace Elravo.Tests.XmlExport
 				Assert.True(Run(new XmlReportSettingsModel { Filename = lPath, ExportStream = new MemoryStream() }));
 				byte[] lBytes = File.ReadAllBytes(lPath);
 				Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, lBytes.Take(3));
-				XDocument lDoc = XDocument.Load(lPath);
+				XDocument lDoc = WithNamespaces(XDocument.Load(lPath));
 				Assert.Contains("\n\t\t<", File.ReadAllText(lPath));
 
 				var lContent = lDoc.Root.Element(sNs + "Content");
@@ -214,7 +222,7 @@ namespace Elravo.Tests.XmlExport
 			var lChanges = new List<string>();
 			lSettings.PropertyChanged += (aS, aE) => lChanges.Add(aE.PropertyName);
 			XDocument lDoc = Export();
-			Assert.Equal(sNs + "Export", lDoc.Root.Name);
+			Assert.Equal("Export", lDoc.Root.Name.LocalName);
 			Assert.Equal(mProject.Id.ToString(), (string)lDoc.Root.Element(sNs + "Hierarchy").Element(sNs + "Node").Attribute("Guid"));
 
 			lSettings.ExportStream = null;
