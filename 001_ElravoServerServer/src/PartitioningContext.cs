@@ -1,5 +1,3 @@
-using System;
-
 using Elravo.Server.Shared.Messages;
 
 namespace Elravo.Server.Server
@@ -22,11 +20,6 @@ namespace Elravo.Server.Server
         /// </summary>
         public int ConnectionId { get; set; }
 
-        /// <summary>
-        /// The project being partitioned.
-        /// </summary>
-        public Guid ProjectId { get; set; }
-
         public PartitioningMode CurrentMode { get; set; }
 
         /// <summary>
@@ -45,7 +38,6 @@ namespace Elravo.Server.Server
         {
             Active = false;
             ConnectionId = 0;
-            ProjectId = Guid.Empty;
             CurrentMode = PartitioningMode.InitiatePartitioningMode;
             PendingPartitionInfo = null;
         }

@@ -45,7 +45,7 @@ namespace Elravo.Server.Server
             if (!Session.User.IsServerAdmin())
             {
                 PrimaryRight lRight = Aws.Database.FindPrimaryRight(Session.User, lProject);
-                if (lRight == null || lRight.RightLevel != RightLevel.Admin)
+                if (lRight.RightLevel != RightLevel.Admin)
                 {
                     throw new AbortProcessingException(RpcStatusCodes.AccessDenied);
                 }

@@ -87,7 +87,6 @@ namespace Elravo.Server.Server
                 mPartitioningContext.Clear();
                 mPartitioningContext.Active = true;
                 mPartitioningContext.ConnectionId = aSession.ConnectionId;
-                mPartitioningContext.ProjectId = aSession.CurrentProject.Guid;
                 return null;
             }
         }

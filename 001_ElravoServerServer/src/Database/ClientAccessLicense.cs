@@ -9,7 +9,6 @@ namespace Elravo.Server.Server.Database
     public class ClientAccessLicense : Row<ClientAccessLicense>
     {
         public string DisplayName { get; set; }
-        public static PropertyInfoEx DisplayNameProperty { get { return Properties["DisplayName"]; } }
 
         public ClientAccessLicense() : base()
         {

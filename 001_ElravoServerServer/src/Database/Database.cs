@@ -17,7 +17,7 @@ namespace Elravo.Server.Server.Database
     /// properties are not stored, the Guid is the key); all access goes through one connection
     /// under the lock object.
     /// </summary>
-    public partial class Database : IDisposable
+    public partial class Database
     {
         #region Constants
 
@@ -107,11 +107,6 @@ namespace Elravo.Server.Server.Database
                     mConnection = null;
                 }
             }
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         public object GetLockObject()

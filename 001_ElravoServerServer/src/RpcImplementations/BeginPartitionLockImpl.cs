@@ -15,10 +15,6 @@ namespace Elravo.Server.Server.RpcImplementations
     /// </summary>
     public class BeginPartitionLockImpl : ServerRpcImplementation
     {
-        public BeginPartitionLockImpl(RpcImplementation aOther)
-            : base(aOther)
-        { }
-
         public BeginPartitionLockImpl(RequestContext aContext)
             : base(aContext)
         { }

@@ -68,7 +68,11 @@ namespace Elravo.Server.Server.RpcImplementations
                 Aws.ProjectsChanged(mContext, lProject.Guid);
 
                 // on update failed, on insert success: client didn't delete everything correctly
-                Aws.Database.UpdateMaxIdForClient(Session.ClientId, lMsg.MaxId);
+                // (a close by logout or open carries no MaxId, so the stored one stays)
+                if (mContext.CommandMessage is CloseProjectMessage)
+                {
+                    Aws.Database.UpdateMaxIdForClient(Session.ClientId, lMsg.MaxId);
+                }
 
 
                 // Partitioning started by this connection is cleared, so an abandoned workflow

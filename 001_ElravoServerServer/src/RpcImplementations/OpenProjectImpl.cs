@@ -15,10 +15,6 @@ namespace Elravo.Server.Server.RpcImplementations
     /// </summary>
     public class OpenProjectImpl : ServerRpcImplementation
     {
-        public OpenProjectImpl(RpcImplementation aOther)
-            : base(aOther)
-        { }
-
         public OpenProjectImpl(RequestContext aContext)
             : base(aContext)
         { }

@@ -12,10 +12,6 @@ namespace Elravo.Server.Server.RpcImplementations
     /// </summary>
     public class RequestBlobImpl : ServerRpcImplementation
     {
-        public RequestBlobImpl(RpcImplementation aOther)
-            : base(aOther)
-        { }
-
         public RequestBlobImpl(RequestContext aContext)
             : base(aContext)
         { }

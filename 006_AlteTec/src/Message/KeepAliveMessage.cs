@@ -18,7 +18,7 @@ namespace AlteTec.Message
         /// <summary>
         /// Gets the static ID of the keepalive message
         /// </summary>
-        public static ulong KeepAliveMessageId = CryptoUtils.GetHashAsLong(HashType.MD5, typeof(KeepAliveMessage).FullName);
+        public static ulong KeepAliveMessageId = CryptoUtils.GetHashAsLong(HashType.Md5, typeof(KeepAliveMessage).FullName);
 
         #endregion
 

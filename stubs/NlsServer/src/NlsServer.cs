@@ -21,7 +21,7 @@ namespace NlsServer
         /// <summary>
         /// NlsStatusCodes.Denied, the answer to every request.
         /// </summary>
-        public const int cRefusedStatus = 203;
+        private const int cRefusedStatus = 203;
 
         private const string cContentType = "application/x-talmevia-cdb";
 

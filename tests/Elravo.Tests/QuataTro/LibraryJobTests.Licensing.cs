@@ -210,6 +210,13 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 			lBlob.AddSignature(new RsaKeyDefinitions.PlainRsaKey(lPrivate, lPublic));
 			byte[] lData = lBlob.GetData();
 
+			// the plain key travels in a PUBK chunk
+			using (var lRsa = new RSACryptoServiceProvider())
+			{
+				lRsa.ImportCspBlob(((DataBlobChunks.PublicKeyDataChunk)new ChunkedDataBlob(lData)[DataBlobChunks.sFourCcPUBK]).PlainPublicKey);
+				Assert.Equal(lPublic.Modulus, lRsa.ExportParameters(false).Modulus);
+			}
+
 			RSAParameters lOther;
 			CreateKey(out lOther);
 			Assert.Throws<ReadingChunkedDataBlobException>(() => new ChunkedDataBlob(lData).Verify(lOther));

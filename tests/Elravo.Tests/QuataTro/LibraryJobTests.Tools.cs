@@ -90,9 +90,13 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 		[Fact]
 		public void PreviousIdentifiersAndTypeIdsFindTheCurrentType()
 		{
-			int lIndex = TypeInfoManager.GetTypeInfo(typeof(Sample)).Index;
+			TypeInfo lInfo = TypeInfoManager.GetTypeInfo(typeof(Sample));
+			int lIndex = lInfo.Index;
 
-			Assert.Equal(lIndex, TypeInfoManager.GetTypeInfo("0:OldAssembly:Old.Namespace::OldSample").Index);
+			// a legacy identifier gets a handle of its own, equal to the current type's (by index)
+			TypeInfo lOld = TypeInfoManager.GetTypeInfo("0:OldAssembly:Old.Namespace::OldSample");
+			Assert.NotSame(lInfo, lOld);
+			Assert.Contains(lOld, new HashSet<TypeInfo> { lInfo });
 			Assert.Equal(lIndex, TypeInfoManager.GetTypeInfo(cSampleId + ":Renamed:Renamed.Ns::Moved").Index);
 
 			// an identifier of an assembly that is not loaded gets an entry without a .NET type

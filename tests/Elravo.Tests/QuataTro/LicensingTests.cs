@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using Elravo.Utils.Qml;
 using QuataTro.Licensing;
-using QuataTro.StaticUtils;
 using QuataTro.VersionInfo;
 using Xunit;
 
@@ -137,20 +135,6 @@ namespace Elravo.Tests.QuataTroTests
 			Assert.Equal(4, lRead.Items.Count);
 			AssertSame(lInfo.Items[2], lRead.Items[0]);
 			AssertSame(lInfo.Items[1], lRead.Items[1]);
-		}
-
-		[Fact]
-		public void TypeInfo_HandlesAreEqualByIndex()
-		{
-			TypeInfo lByType = TypeInfoManager.GetTypeInfo(typeof(VersionInfoItem));
-			var lByIndex = new TypeInfo(lByType.Index);
-
-			Assert.NotSame(lByType, lByIndex);
-			Assert.True(lByType == lByIndex);
-			Assert.Contains(lByIndex, new HashSet<TypeInfo> { lByType });
-			Assert.Equal(typeof(VersionInfoItem), lByIndex.DotNetType);
-			Assert.True(new List<TypeInfo> { lByType }.Remove(lByIndex));
-			Assert.NotEqual(lByType, TypeInfoManager.GetTypeInfo(typeof(VersionInfo)));
 		}
 	}
 }

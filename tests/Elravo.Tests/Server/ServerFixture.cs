@@ -12,6 +12,7 @@ using Elravo.Server.Shared;
 using Elravo.Server.Shared.Messages;
 using Elravo.Server.Shared.Rows;
 using Elravo.ServiceApi;
+using Elravo.Utils.Logger;
 using Elravo.Utils.Qml;
 using Elravo.Utils.StaticUtils;
 using QuataTro.Licensing;
@@ -53,7 +54,7 @@ namespace Elravo.Tests.Server
 			FixtureWorker.sPending = this;
 			try
 			{
-				mManager.StartAll(null);
+				mManager.StartAll(NitroLogger.GetLogger("ServerFixture"));
 			}
 			finally
 			{
@@ -316,17 +317,6 @@ namespace Elravo.Tests.Server
 				aTargets = null;
 				return false;
 			}
-		}
-	}
-
-	/// <summary>
-	/// ServerClient under the name it first had here (ServiceModeTests uses it).
-	/// </summary>
-	public sealed class TestClient : ServerClient
-	{
-		public TestClient(string aHost, int aPort)
-			: base(aHost, aPort)
-		{
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace Elravo.Tests.Server
 		{
 			using (RunningProgram lService = StartService())
 			{
-				using (TestClient lClient = lService.Connect(mPort))
+				using (ServerClient lClient = lService.Connect(mPort))
 				{
 					lClient.AssertOk(lClient.GetInfo());
 				}
@@ -69,7 +69,7 @@ namespace Elravo.Tests.Server
 
 			using (RunningProgram lService = StartService())
 			{
-				using (TestClient lClient = lService.Connect(mPort))
+				using (ServerClient lClient = lService.Connect(mPort))
 				{
 					RpcMessage lInfo = lClient.GetInfo(AwsGlobals.PropName_Extended);
 					lClient.AssertOk(lInfo);
@@ -121,7 +121,7 @@ namespace Elravo.Tests.Server
 		{
 			using (RunningProgram lHost = StartInplaceHost("-server"))
 			{
-				using (TestClient lClient = lHost.Connect(mPort))
+				using (ServerClient lClient = lHost.Connect(mPort))
 				{
 					lClient.AssertOk(lClient.GetInfo());
 				}
@@ -137,7 +137,7 @@ namespace Elravo.Tests.Server
 			using (RunningProgram lHost = StartInplaceHost())
 			{
 				lHost.WaitForOutput("Packages initialized");
-				Assert.Throws<InvalidOperationException>(() => new TestClient("127.0.0.1", mPort).Dispose());
+				Assert.Throws<InvalidOperationException>(() => new ServerClient("127.0.0.1", mPort).Dispose());
 				lHost.EndInplaceHost();
 			}
 			Assert.False(File.Exists(ProfilePath("InplaceServerExample") + Database.FileName));
@@ -226,14 +226,14 @@ namespace Elravo.Tests.Server
 			/// <summary>
 			/// Connects as soon as the program listens.
 			/// </summary>
-			public TestClient Connect(int aPort)
+			public ServerClient Connect(int aPort)
 			{
 				DateTime lEnd = DateTime.UtcNow.AddMilliseconds(cTimeout);
 				while (true)
 				{
 					try
 					{
-						return new TestClient("127.0.0.1", aPort);
+						return new ServerClient("127.0.0.1", aPort);
 					}
 					catch (InvalidOperationException e)
 					{

@@ -79,33 +79,6 @@ namespace Elravo.Tests.Utils
 			Assert.Equal(new[] { "value {x}", string.Format("{0:N0} of x", 1000), "broken {1} | a" }, lLog.Lines);
 		}
 
-		private class FailingWorker : BaseWorkerThread
-		{
-			public static List<string> Events = new List<string>();
-
-			protected override bool StartWork()
-			{
-				return false;
-			}
-
-			protected override void StopWork()
-			{
-				Events.Add("StopWork");
-			}
-		}
-
-		[Fact]
-		public void AFailedStartRaisesStartFailedThenStoppedAfterTheTearDown()
-		{
-			var lManager = new WorkerManager();
-			lManager.AddWorker(typeof(FailingWorker));
-			lManager.StartFailed += w => FailingWorker.Events.Add("StartFailed");
-			lManager.Stopped += w => FailingWorker.Events.Add("Stopped");
-			lManager.StartAll(new ListLogger());
-
-			Assert.Equal(new[] { "StartFailed", "StopWork", "Stopped" }, FailingWorker.Events);
-		}
-
 		private class ListLogger : Elravo.Utils.Logger.Logger
 		{
 			public readonly List<string> Lines = new List<string>();

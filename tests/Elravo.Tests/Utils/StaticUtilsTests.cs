@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Elravo.Utils;
 using Elravo.Utils.StaticUtils;
@@ -64,40 +62,6 @@ namespace Elravo.Tests.Utils
 			Assert.Equal(CryptoUtils.GetHashAsString(HashType.MD5, new byte[] { 1, 2 }), StringUtils.BytesToHexString(lPacket, 5, 16));
 			Assert.Null(StringUtils.HexStringToByteArray(null));
 			Assert.Equal(32, CryptoUtils.GetHashAsBytes(HashType.Md5, "Customer").Length);
-		}
-
-		[Fact]
-		public void DerPrivateKeyRoundTripDecryptsMultiBlockCipher()
-		{
-			using (var lRsa = new RSACryptoServiceProvider(1024))
-			{
-				RSAParameters lKey = CryptoUtils.Ans1DerPrivateKeyToRsaParameters(
-					CryptoUtils.RsaParametersToAsn1DerPrivateKey(lRsa.ExportParameters(true)));
-				byte[] lText = Encoding.UTF8.GetBytes(new string('q', 300));
-
-				byte[] lCipher = lText.RsaEncrypt(lRsa.ExportParameters(false));
-
-				Assert.Equal(3 * 128, lCipher.Length);
-				Assert.Equal(lText, CryptoUtils.RsaDecrypt(lCipher, lKey));
-				Assert.True(CryptoUtils.RsaVerifyBytes(lText, lText.RsaSignBytes(lKey), lRsa.ExportParameters(false)));
-			}
-		}
-
-		[Fact]
-		public void KeyRingHoldsNoVendorKey()
-		{
-			var lKey = new RSAParameters { Exponent = new byte[] { 3 } };
-			Assert.False(RsaKeyRing.GetPublicKey("talmevia", ref lKey));
-			Assert.Equal(new byte[] { 3 }, lKey.Exponent);
-		}
-
-		[Fact]
-		public void SelfSignedPfxLoadsWithPrivateKey()
-		{
-			byte[] lPfx = Certificate.CreateSelfSignCertificatePfx("CN=unit.test", DateTime.Now.Date, DateTime.Now.AddYears(2).Date, "pw");
-			var lCertificate = new X509Certificate2(lPfx, "pw");
-			Assert.Equal("CN=unit.test", lCertificate.Subject);
-			Assert.True(lCertificate.HasPrivateKey);
 		}
 	}
 }

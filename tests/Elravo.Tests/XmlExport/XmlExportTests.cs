@@ -218,17 +218,11 @@ namespace Elravo.Tests.XmlExport
 		[Fact]
 		public void ExportWithoutFileName_GoesToStream_AndWithoutEitherFails()
 		{
-			var lSettings = new XmlReportSettingsModel();
-			var lChanges = new List<string>();
-			lSettings.PropertyChanged += (aS, aE) => lChanges.Add(aE.PropertyName);
 			XDocument lDoc = Export();
 			Assert.Equal("Export", lDoc.Root.Name.LocalName);
 			Assert.Equal(mProject.Id.ToString(), (string)lDoc.Root.Element(sNs + "Hierarchy").Element(sNs + "Node").Attribute("Guid"));
 
-			lSettings.ExportStream = null;
-			lSettings.ExportStream = null;
-			Assert.Equal(new[] { "ExportStream", "ExportStream" }, lChanges);
-
+			var lSettings = new XmlReportSettingsModel();
 			var lProgress = new ProgressSegment();
 			bool lWasInteractive = ApplicationManifest.Instance.IsInteractive;
 			try

@@ -48,22 +48,12 @@ namespace QuataTro.StaticUtils
         public override bool Equals(object aOther)
         {
             var lOther = aOther as TypeInfo;
-            return !ReferenceEquals(lOther, null) && lOther.Index == Index;
+            return lOther != null && lOther.Index == Index;
         }
 
         public override int GetHashCode()
         {
             return Index;
-        }
-
-        public static bool operator ==(TypeInfo aLeft, TypeInfo aRight)
-        {
-            return ReferenceEquals(aLeft, null) ? ReferenceEquals(aRight, null) : aLeft.Equals(aRight);
-        }
-
-        public static bool operator !=(TypeInfo aLeft, TypeInfo aRight)
-        {
-            return !(aLeft == aRight);
         }
     }
 }

@@ -74,7 +74,7 @@ namespace Elravo.ServiceApi
 		/// <returns>Whether StartWork succeeded.</returns>
 		internal bool Start(ILogger aLogger)
 		{
-			Logger = aLogger ?? ApplicationManifest.GetLogger();
+			Logger = aLogger;
 			Scheduler.Logger = Logger;
 			mStopRequested = false;
 			mStartedEvent.Reset();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elravo.Utils;
-using Elravo.Utils.Manifests;
 
 namespace Elravo.ServiceApi
 {
@@ -50,7 +49,6 @@ namespace Elravo.ServiceApi
 		/// </summary>
 		public void StartAll(ILogger aLogger)
 		{
-			ILogger lLogger = aLogger ?? Logger ?? ApplicationManifest.GetLogger();
 			List<KeyValuePair<Type, int>> lTypes;
 			lock (mThisLock)
 			{
@@ -66,10 +64,10 @@ namespace Elravo.ServiceApi
 					{
 						mWorkers.Add(lWorker);
 					}
-					lLogger.Info("Starting worker {0}", lWorker.Name);
-					if (!lWorker.Start(lLogger))
+					aLogger.Info("Starting worker {0}", lWorker.Name);
+					if (!lWorker.Start(aLogger))
 					{
-						lLogger.Error("Worker {0} failed to start", lWorker.Name);
+						aLogger.Error("Worker {0} failed to start", lWorker.Name);
 						Raise(StartFailed, lWorker);
 						StopAll();
 						return;

@@ -200,8 +200,7 @@ namespace Elravo.ModelFramework
     }
 
     /// <summary>
-    /// A reference held by a model (attachments, link targets, reference traits). A target type
-    /// restriction, when set, is the constraint the current model must satisfy.
+    /// A reference held by a model (attachments, link targets, reference traits).
     /// </summary>
     public class ModelDependency : BaseModel
     {
@@ -219,17 +218,11 @@ namespace Elravo.ModelFramework
             }
         }
 
-        public CurrentModelReference CurrentModel { get; set; }
-
-        public Type AllowedType { get; set; }
+        public CurrentModelReference CurrentModel { get; private set; }
 
         public bool IsCurrentModelValid
         {
-            get
-            {
-                var lModel = CurrentModel.Model;
-                return lModel != null && (AllowedType == null || AllowedType.IsInstanceOfType(lModel));
-            }
+            get { return CurrentModel.Model != null; }
         }
     }
 

@@ -11,18 +11,11 @@ namespace Elravo.ModelFramework.Types
     /// </summary>
     public struct Color
     {
-        public Color(byte aR, byte aG, byte aB)
-        {
-            R = aR;
-            G = aG;
-            B = aB;
-        }
+        public byte R { get; set; }
 
-        public byte R { get; private set; }
+        public byte G { get; set; }
 
-        public byte G { get; private set; }
-
-        public byte B { get; private set; }
+        public byte B { get; set; }
 
         public System.Windows.Media.Color NativeColor
         {
@@ -57,7 +50,6 @@ namespace Elravo.ModelFramework.SystemModelFinder
         [Flags]
         public enum OdtTraversalFlags
         {
-            None = 0,
             /// <summary>Descend along Children.</summary>
             Children = 1,
             /// <summary>Visit the start model itself.</summary>

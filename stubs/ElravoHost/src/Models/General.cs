@@ -44,11 +44,6 @@ namespace Elravo.Models.General
             return mTexts.TryGetValue(aPropertyName, out lText) ? lText : null;
         }
 
-        public void SetPropertyValue(string aPropertyName, ElravoMultiLanguageText aText)
-        {
-            mTexts[aPropertyName] = aText;
-        }
-
         /// <summary>
         /// Sets one language of a model's localised property, attaching the text model on first
         /// use.
@@ -66,7 +61,7 @@ namespace Elravo.Models.General
             if (lText == null)
             {
                 lText = new ElravoMultiLanguageText();
-                lTexts.SetPropertyValue(aPropertyName, lText);
+                lTexts.mTexts[aPropertyName] = lText;
             }
             lText.Strings[aLanguageId] = aText;
         }
@@ -74,8 +69,7 @@ namespace Elravo.Models.General
 
     public enum PreviewImageViewBoxModes
     {
-        FromAsset,
-        Custom
+        FromAsset
     }
 
     public interface IPreviewImageViewBoxContainer
@@ -135,11 +129,7 @@ namespace Elravo.Models.General
         public enum Names
         {
             None = 0,
-            Image = 1,
-            Audio = 2,
-            Video = 4,
-            Document = 8,
-            Misc = 16
+            Image = 1
         }
     }
 

@@ -19,9 +19,7 @@ namespace Elravo.Models.Journeys
     public enum JourneyReachedByActionTypes
     {
         Start,
-        Continue,
-        Choice,
-        Jump
+        Continue
     }
 
     public enum JourneyPointBackgroundImageModes
@@ -34,9 +32,7 @@ namespace Elravo.Models.Journeys
     public enum JourneyPointBackgroundImagePositioningModes
     {
         Inherit,
-        Fit,
-        Fill,
-        Center
+        Fit
     }
 
     public enum JourneyPointBackgroundColorModes
@@ -49,15 +45,12 @@ namespace Elravo.Models.Journeys
     public enum JourneyPointBackgroundColorGradientModes
     {
         Inherit,
-        None,
-        Vertical,
-        Horizontal
+        None
     }
 
     public enum JourneyTransitionModes
     {
-        Cut,
-        Fade
+        Cut
     }
 
     /// <summary>

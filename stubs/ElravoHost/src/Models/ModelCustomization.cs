@@ -339,11 +339,6 @@ namespace Elravo.Models.General.ModelCustomization
         private readonly ArrayList mModelDependencies = new ArrayList();
 
         public ICollection ModelDependencies { get { return mModelDependencies; } }
-
-        public void Add(BaseModel aTarget)
-        {
-            mModelDependencies.Add(new ModelDependency(Parent, aTarget));
-        }
     }
 
     public class BasicTraitsGroup : HierarchicalModel

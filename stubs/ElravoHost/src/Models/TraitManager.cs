@@ -33,8 +33,8 @@ namespace Elravo.Models.General.ModelCustomization.Tools
             AddBasicTrait(new NumberTraitTemplate(), new NumberTraitValue(), 0.0);
             AddBasicTrait(new ShortTextTraitTemplate(), new TextTraitValue(), new ElravoMultiLanguageText());
             AddBasicTrait(new EnumTraitTemplate(), new EnumTraitValue(), -1);
-            AddBasicTrait(new ReferenceSlotTraitTemplate(), new ReferenceSlotTraitValue(), null);
-            AddBasicTrait(new ReferenceStripTraitTemplate(), new ReferenceStripTraitValue(), null);
+            AddBasicTrait(new ReferenceSlotTraitTemplate(), new ReferenceSlotTraitValue(), new ModelDependency());
+            AddBasicTrait(new ReferenceStripTraitTemplate(), new ReferenceStripTraitValue(), new ReferenceStripTraitValueModelDependencyCollection());
         }
 
         private void AddBasicTrait(TraitTemplate aTemplate, TraitValue aOrigin, object aDefaultValue)
@@ -204,7 +204,7 @@ namespace Elravo.Models.General.ModelCustomization.Tools
 
         /// <summary>
         /// Checks a trait's property against the constraints its layers set: IsMandatory, and
-        /// MinValue/MaxValue for numbers. aStopAtFirst ends the check at the first violation.
+        /// MinValue/MaxValue for numbers.
         /// </summary>
         public List<TraitValidationResult> ValidateTrait(TraitOverride aTrait, string aPropertyName, bool aStopAtFirst)
         {
@@ -230,11 +230,6 @@ namespace Elravo.Models.General.ModelCustomization.Tools
                 {
                     lResults.Add(new TraitValidationResult { ViolatedPropertyName = "MaxValue" });
                 }
-            }
-
-            if (aStopAtFirst && lResults.Count > 1)
-            {
-                lResults.RemoveRange(1, lResults.Count - 1);
             }
             return lResults;
         }

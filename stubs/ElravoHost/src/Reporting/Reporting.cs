@@ -26,8 +26,6 @@ namespace Elravo.Reporting.Shared
         ProgressSegment Progress { get; set; }
 
         bool Execute();
-
-        void Cancel();
     }
 
     /// <summary>
@@ -39,7 +37,7 @@ namespace Elravo.Reporting.Shared
 
     public class ReportSettingsModel : INotifyPropertyChanged
     {
-        public const string FilenameProperty = "Filename";
+        private const string cFilenameProperty = "Filename";
 
         private string mFilename;
 
@@ -51,7 +49,7 @@ namespace Elravo.Reporting.Shared
             set
             {
                 mFilename = value;
-                RaisePropertyChanged(FilenameProperty);
+                RaisePropertyChanged(cFilenameProperty);
             }
         }
 
@@ -69,7 +67,7 @@ namespace Elravo.Reporting.Shared
         /// </summary>
         public virtual void ReadFromQml(QmlElementNode aNode)
         {
-            string lFilename = aNode.Attributes[FilenameProperty];
+            string lFilename = aNode.Attributes[cFilenameProperty];
             if (lFilename != null)
             {
                 Filename = lFilename;
@@ -90,7 +88,8 @@ namespace Elravo.Reporting.Shared
     }
 
     /// <summary>
-    /// The part of the host's progress view a report writes to: a bar and a log.
+    /// The part of the host's progress view a report writes to: a bar and a log. The stand-in
+    /// draws no bar; it keeps the log.
     /// </summary>
     public class ProgressSegment
     {
@@ -99,21 +98,14 @@ namespace Elravo.Reporting.Shared
             Entries = new List<KeyValuePair<LogEntryType, string>>();
         }
 
-        public int Current { get; private set; }
-
-        public int Maximum { get; private set; }
-
         public List<KeyValuePair<LogEntryType, string>> Entries { get; private set; }
 
         public void SetMaxProgress(int aMaximum)
         {
-            Maximum = aMaximum;
-            Current = 0;
         }
 
         public void Step(int aSteps)
         {
-            Current = Math.Min(Current + aSteps, Maximum);
         }
 
         public void ReportProgress(string aMessage, LogEntryType aType)
@@ -163,10 +155,7 @@ namespace Elravo.Reporting.Shared.ViewModels
 
         protected ReportSettingsViewModel(ReportPluginInfo aInfo)
         {
-            Info = aInfo;
         }
-
-        public ReportPluginInfo Info { get; private set; }
 
         public ReportSettingsModel Model { get; set; }
 
@@ -201,10 +190,7 @@ namespace Elravo.Reporting.Shared.ViewModels
         /// </summary>
         public static Func<string, string, string, string> FileDialog = (aFolder, aFilter, aExtension) => null;
 
-        public virtual void OnChooseFileNameClicked(object aParameter)
-        {
-            SelectFile(null, "(*.*)|*.*", null);
-        }
+        public abstract void OnChooseFileNameClicked(object aParameter);
 
         protected void SelectFile(string aInitialFolder, string aFilter, string aDefaultExtension)
         {
@@ -224,19 +210,6 @@ namespace Elravo.Reporting.Shared.ViewModels
             ResolveInitialSelection(aCurrentModel, aSelectedModels, aRecursive);
         }
 
-        /// <summary>
-        /// By default the selected models, or the current one when nothing is selected.
-        /// </summary>
-        protected virtual void ResolveInitialSelection(BusinessModel aCurrentModel, List<BusinessModel> aSelectedModels, bool aRecursive)
-        {
-            if (aSelectedModels != null && aSelectedModels.Count > 0)
-            {
-                mModelPicker.CheckedModels.AddRange(aSelectedModels);
-            }
-            else if (aCurrentModel != null)
-            {
-                mModelPicker.CheckedModels.Add(aCurrentModel);
-            }
-        }
+        protected abstract void ResolveInitialSelection(BusinessModel aCurrentModel, List<BusinessModel> aSelectedModels, bool aRecursive);
     }
 }

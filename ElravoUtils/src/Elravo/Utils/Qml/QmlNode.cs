@@ -11,7 +11,7 @@ namespace Elravo.Utils.Qml
 		/// <summary>
 		/// The element the node was added to, null while it stands alone.
 		/// </summary>
-		public QmlElementNode Parent { get; internal set; }
+		internal QmlElementNode Parent { get; set; }
 #endregion
 
 		internal abstract void WriteTo(XmlWriter aWriter, QmlWriteSettings aSettings);
