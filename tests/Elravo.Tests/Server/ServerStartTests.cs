@@ -62,7 +62,7 @@ namespace Elravo.Tests.Server
 		/// </summary>
 		private static string RunProgram(string aHome, int aPort)
 		{
-			ProcessStartInfo lStart = new ProcessStartInfo("mono", string.Format("\"{0}\" -con -commlog -listenport={1}", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ElravoServer.exe"), aPort))
+			ProcessStartInfo lStart = new ProcessStartInfo("mono", string.Format("\"{0}\" -con -commlog -listenport={1} -adapter=127.0.0.1", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ElravoServer.exe"), aPort))
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
@@ -92,7 +92,7 @@ namespace Elravo.Tests.Server
 					Assert.Equal(0, lProcess.ExitCode);
 					lock (lOutput)
 					{
-						Assert.Contains("Listening on tcp://0.0.0.0:" + aPort, lOutput.ToString());
+						Assert.Contains("Listening on tcp://127.0.0.1:" + aPort, lOutput.ToString());
 					}
 					return lGuid;
 				}
