@@ -11,8 +11,12 @@ namespace Elravo.Server.Server
     /// </summary>
     public class AwsServerSession : AwsSession
     {
+        #region Members
+
         private readonly object mKeyLock = new object();
         private RSAParameters? mKeySet;
+
+        #endregion
 
         #region Properties
 
@@ -64,6 +68,8 @@ namespace Elravo.Server.Server
 
         #endregion
 
+        #region Session
+
         /// <summary>
         /// Logging out drops the user as well, so the session no longer counts as a login of it.
         /// </summary>
@@ -72,5 +78,7 @@ namespace Elravo.Server.Server
             base.Invalidate();
             User = null;
         }
+
+        #endregion
     }
 }

@@ -14,10 +14,14 @@ namespace Elravo.Server.Server
     /// </summary>
     public class AwsWorker : BaseWorkerThread
     {
+        #region Members
+
         private static int sInstanceCount;
 
         private Database.Database mDatabase;
         private AwsManager mManager;
+
+        #endregion
 
         #region Properties
 

@@ -36,7 +36,7 @@ namespace Elravo.Server.Server
                 throw new AbortProcessingException(RpcStatusCodes.MandatoryParameterMissing);
             }
 
-            Project lProject = Aws.Database.FindRowByPrimaryKey<Project>(Database.Database.TableProjects, lMessage.GuidRef);
+            Project lProject = Aws.Database.FindRowByPrimaryKey<Project>(lMessage.GuidRef);
             if (lProject == null)
             {
                 throw new AbortProcessingException(RpcStatusCodes.ProjectNotFound);

@@ -111,18 +111,7 @@ namespace Elravo.Server.Server
         /// </summary>
         public List<AwsServerSession> GetFilteredSessionList(Func<AwsServerSession, object, bool> aFilter, object aContextObject, AwsServerSession aSession, bool aExcludeSession)
         {
-            List<AwsServerSession> lResult = new List<AwsServerSession>();
-            lock (mThisLock)
-            {
-                foreach (AwsServerSession lSession in mSessions.Values)
-                {
-                    if ((!aExcludeSession || lSession != aSession) && aFilter(lSession, aContextObject))
-                    {
-                        lResult.Add(lSession);
-                    }
-                }
-            }
-            return lResult;
+            return GetSessions(false).Where(aOther => (!aExcludeSession || aOther != aSession) && aFilter(aOther, aContextObject)).ToList();
         }
 
         /// <summary>
@@ -130,15 +119,7 @@ namespace Elravo.Server.Server
         /// </summary>
         public void BroadcastToAllButMe(RequestContext aContext, MessageBase aMessage)
         {
-            List<int> lTargets;
-            lock (mThisLock)
-            {
-                lTargets = mSessions.Keys.Where(aId => aId != aContext.SenderId).ToList();
-            }
-            if (lTargets.Count > 0)
-            {
-                MessageSender.BroadcastMessage(aMessage, lTargets);
-            }
+            Broadcast(aMessage, GetSessions(false).Where(aSession => aSession.ConnectionId != aContext.SenderId));
         }
 
         #endregion

@@ -18,7 +18,7 @@ namespace Elravo.Examples
         /// The name of the server's processor (ServerAwsProcessor.ProcessorName); a client talks to
         /// it through a processor of the same name.
         /// </summary>
-        private const string ProcessorName = "AwsProcessor";
+        private const string cProcessorName = "AwsProcessor";
 
         private static int Main(string[] aArgs)
         {
@@ -72,7 +72,7 @@ namespace Elravo.Examples
         private class ClientProcessor : ProcessorBase
         {
             public ClientProcessor()
-                : base(ProcessorName, null)
+                : base(cProcessorName, null)
             {
                 RegisterMessage(typeof(RpcMessage));
                 RegisterMessage(typeof(ClientNotifyEventMessage));

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
+using Elravo.Localization;
 using Elravo.ModelFramework;
 using Elravo.Models;
 using Elravo.Models.Assets;
@@ -120,7 +121,7 @@ namespace XmlExportExample
             lJump.Target = new ModelDependency(lJump, lGreeting);
             lJump.TargetPinReference = new ModelReference<Pin>(lGreetingIn.Id);
             var lComment = lChapter.AddChild(new Comment { CreatedBy = "author", CreatedOn = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc) });
-            ElravoLocalizedTextAttachedModel.SetText(lComment, DiagramItem.TextProperty, cEnglish, "Shorten this dialog");
+            ElravoLocalizedTextAttachedModel.SetText(lComment, DiagramItem.TextProperty, CommonConsts.sUnlocalizedStringLanguageId, "Shorten this dialog");
             var lNote = lChapter.AddChild(Named(new Note(), "Idea"));
             lNote.CachedScratchMl = QmlDocument.CreateFromString(
                 "<ScratchDocument><Content><Paragraph Style=\"Normal\">Ask <Entity EntityGuid=\"" + lAlice.Id + "\">Alice</Entity> first.</Paragraph>"

@@ -1,3 +1,4 @@
+using Elravo.Server.Shared.Attributes;
 using Elravo.Server.Shared.Rows;
 
 namespace Elravo.Server.Server.Database
@@ -6,6 +7,7 @@ namespace Elravo.Server.Server.Database
     /// One client access licence type the server hands to its users (UserLicense.IdLicense refers to
     /// its Guid).
     /// </summary>
+    [DBTable("Licenses")]
     public class ClientAccessLicense : Row<ClientAccessLicense>
     {
         public string DisplayName { get; set; }

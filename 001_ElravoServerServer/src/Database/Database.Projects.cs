@@ -48,7 +48,7 @@ namespace Elravo.Server.Server.Database
 
         public void SetProjectActive(Guid aProject, bool aActive)
         {
-            UpdateRow(TableProjects, aProject, new Dictionary<PropertyInfoEx, object> { { Project.ActiveProperty, aActive } });
+            UpdateRow(GetTableName(typeof(Project)), aProject, new Dictionary<PropertyInfoEx, object> { { Project.ActiveProperty, aActive } });
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Elravo.Server.Server.Database
                 }
                 ExecuteNonQuery("DELETE FROM " + GetTableName(typeof(PrimaryRight)) + " WHERE " + PrimaryRight.IdProjectProperty.Name + " = @p0", aProject);
                 ExecuteNonQuery("DELETE FROM " + GetTableName(typeof(Blob)) + " WHERE Guid = @p0 OR Guid = @p1", aProject, lProject.IdProjectIcon);
-                ExecuteNonQuery("DELETE FROM " + TableProjects + " WHERE Guid = @p0", aProject);
+                ExecuteNonQuery("DELETE FROM " + GetTableName(typeof(Project)) + " WHERE Guid = @p0", aProject);
             }
         }
 

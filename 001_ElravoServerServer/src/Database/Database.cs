@@ -29,9 +29,6 @@ namespace Elravo.Server.Server.Database
         /// </summary>
         public const string InitialServerAdminPassword = "elravo";
 
-        public const string TableUsers = "Users";
-        public const string TableProjects = "Projects";
-        public const string TableServerInfo = "ServerInfo";
         private const string cTableClientIds = "ClientIds";
 
         #endregion
@@ -39,21 +36,12 @@ namespace Elravo.Server.Server.Database
         #region Members
 
         /// <summary>
-        /// The table of each row class; a class with a DBTable attribute names its own.
+        /// The row classes that have a table; each names its table with a DBTable attribute.
         /// </summary>
-        private static readonly Dictionary<Type, string> sTables = new Dictionary<Type, string>
+        private static readonly Type[] sRowTypes =
         {
-            { typeof(User), TableUsers },
-            { typeof(Project), TableProjects },
-            { typeof(ServerInfo), TableServerInfo },
-            { typeof(UserLicense), "UserLicense" },
-            { typeof(ClientAccessLicense), "Licenses" },
-            { typeof(PrimaryRight), "PrimaryRights" },
-            { typeof(Blob), "Blobs" },
-            { typeof(Lock), "Locks" },
-            { typeof(ServerEvent), "ServerEvents" },
-            { typeof(PropertyDefinition), "PropertyDefinitions" },
-            { typeof(PropertyValue), "PropertyValues" },
+            typeof(User), typeof(Project), typeof(ServerInfo), typeof(UserLicense), typeof(ClientAccessLicense), typeof(PrimaryRight),
+            typeof(Blob), typeof(Lock), typeof(ServerEvent), typeof(PropertyDefinition), typeof(PropertyValue),
         };
 
         private readonly object mLock = new object();
@@ -127,10 +115,10 @@ namespace Elravo.Server.Server.Database
         {
             using (SqliteTransaction lTransaction = mConnection.BeginTransaction())
             {
-                foreach (KeyValuePair<Type, string> lTable in sTables)
+                foreach (Type lRowType in sRowTypes)
                 {
-                    StringBuilder lSql = new StringBuilder("CREATE TABLE " + lTable.Value + " (Guid TEXT PRIMARY KEY NOT NULL");
-                    foreach (PropertyInfoEx lProperty in GetStoredProperties(lTable.Key))
+                    StringBuilder lSql = new StringBuilder("CREATE TABLE " + GetTableName(lRowType) + " (Guid TEXT PRIMARY KEY NOT NULL");
+                    foreach (PropertyInfoEx lProperty in GetStoredProperties(lRowType))
                     {
                         lSql.AppendFormat(", {0} {1}", lProperty.Name, GetColumnType(lProperty.DbType));
                     }
@@ -187,11 +175,7 @@ namespace Elravo.Server.Server.Database
 
         public static string GetTableName(Type aRowType)
         {
-            foreach (DBTableAttribute lAttribute in aRowType.GetCustomAttributes(typeof(DBTableAttribute), false))
-            {
-                return lAttribute.TableName;
-            }
-            return sTables[aRowType];
+            return ((DBTableAttribute)aRowType.GetCustomAttributes(typeof(DBTableAttribute), false)[0]).TableName;
         }
 
         private static List<PropertyInfoEx> GetStoredProperties(Type aRowType)
@@ -317,10 +301,6 @@ namespace Elravo.Server.Server.Database
         /// </summary>
         public User ValidateUser(User aUser, string aSaltedHash, string aSalt)
         {
-            if (aSaltedHash == null)
-            {
-                return null;
-            }
             string lExpected = AwsUtils.GetPasswordHash(aUser.LoginName, aUser.Password, aSalt, true);
             return string.Equals(lExpected, aSaltedHash, StringComparison.OrdinalIgnoreCase) ? aUser.Clone() as User : null;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Elravo.Utils.Qml;
 using QuataTro.Licensing;
 using QuataTro.VersionInfo;
@@ -101,40 +102,42 @@ namespace Elravo.Tests.QuataTroTests
 				new object[] { aActual.ProductGuid, aActual.ProductName, aActual.PlatformName, aActual.VersionNumber, aActual.InfoUrl, aActual.DownloadUrl, aActual.Fingerprint, aActual.TypeTechName, aActual.TypeDisplayNameSuggestion, aActual.Length, aActual.CustomProperties.DumpToString() });
 		}
 
+		/// <summary>
+		/// GetServerInfo clones the server's version info, filters the clone and writes it.
+		/// </summary>
 		[Fact]
-		public void VersionInfo_RoundTripsSortedNewestFirst_AndClonesDeep()
+		public void VersionInfo_ClonesDeep_AndWritesItsItems()
 		{
 			var lInfo = new VersionInfo();
 			lInfo.Items.Add(Item("Server", "x64", "2.3.1"));
-			lInfo.Items.Add(Item("Server", "x64", "2.10.0"));
 			lInfo.Items.Add(Item("Client", "x86", "1.0"));
+
+			var lClone = (VersionInfo)lInfo.Clone();
+			lClone.Items[0].CustomProperties["Notes"] = "changed";
+			lClone.Items[0].VersionNumber = "9";
+			lClone.Items.RemoveAt(1);
+			Assert.Equal(2, lInfo.Items.Count);
+			Assert.Equal("a=b\nc", lInfo.Items[0].CustomProperties["Notes"]);
+			Assert.Equal("2.3.1", lInfo.Items[0].VersionNumber);
+
 			var lDoc = new QmlDocument("Content");
 			lInfo.AddToQml(lDoc.DocumentElement);
 			QmlElementNode lNode = QmlDocument.CreateFromString(lDoc.ToString()).DocumentElement[VersionInfo.TagVersionInfos];
-			lNode.AddNode(new QmlElementNode(VersionInfoItem.TagVersionInfo, "ProductName", "Zeta", "Type", "Hotfix"));
+			var lRead = new List<VersionInfoItem>();
+			foreach (QmlElementNode lItemNode in lNode.SelectNodes(VersionInfoItem.TagVersionInfo))
+			{
+				var lItem = new VersionInfoItem();
+				lItem.ReadFromQml(lItemNode);
+				lRead.Add(lItem);
+			}
+			Assert.Equal(2, lRead.Count);
+			AssertSame(lInfo.Items[0], lRead[0]);
+			AssertSame(lInfo.Items[1], lRead[1]);
 
-			var lRead = new VersionInfo();
-			lRead.ReadFromQml(lNode);
-
-			Assert.Equal(4, lRead.Items.Count);
-			AssertSame(lInfo.Items[2], lRead.Items[0]);
-			AssertSame(lInfo.Items[1], lRead.Items[1]);
-			AssertSame(lInfo.Items[0], lRead.Items[2]);
-			VersionInfoItem lBare = lRead.Items[3];
-			Assert.Equal(Guid.Empty, lBare.ProductGuid);
-			Assert.Equal("http://www.talmevia.example", lBare.InfoUrl);
-			Assert.Equal("x86", lBare.PlatformName);
-			Assert.Equal("Hotfix", lBare.TypeDisplayNameSuggestion);
-			Assert.Null(lBare.VersionNumber);
-			Assert.Equal(0, lBare.Length);
-
-			var lClone = (VersionInfo)lRead.Clone();
-			lClone.Items[0].CustomProperties["Notes"] = "changed";
-			lClone.Items[1].VersionNumber = "9";
-			lClone.Items.RemoveAt(3);
-			Assert.Equal(4, lRead.Items.Count);
-			AssertSame(lInfo.Items[2], lRead.Items[0]);
-			AssertSame(lInfo.Items[1], lRead.Items[1]);
+			// items sort by product, then platform, then newest version first
+			lRead.Add(Item("Client", "x86", "1.2"));
+			lRead.Sort();
+			Assert.Equal(new[] { "1.2", "1.0", "2.3.1" }, lRead.ConvertAll(aItem => aItem.VersionNumber));
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Elravo.Server.Server;
@@ -47,10 +46,7 @@ namespace Elravo.Tests.Server
 				Assert.True(lAdd.WaitForExit(30000) && lAdd.ExitCode == 0, "slapadd failed");
 			}
 
-			var lFree = new TcpListener(IPAddress.Loopback, 0);
-			lFree.Start();
-			Port = ((IPEndPoint)lFree.LocalEndpoint).Port;
-			lFree.Stop();
+			Port = ServerFixture.GetFreePort();
 			// -d 0 keeps slapd in the foreground, so this process is the one to stop
 			mSlapd = Process.Start(new ProcessStartInfo("/usr/sbin/slapd", string.Format("-h ldap://127.0.0.1:{0}/ -f \"{1}\" -d 0", Port, lConfig)) { UseShellExecute = false });
 			DateTime lEnd = DateTime.UtcNow.AddSeconds(15);
@@ -126,11 +122,8 @@ namespace Elravo.Tests.Server
 			var lAws = new ServerAwsProcessor(null);
 			if (aComponent != null)
 			{
-				var lLicense = new QmlElementNode("License");
-				lLicense.AddNode(new QmlElementNode("Type", "Value", "Component"));
-				lLicense.AddNode(new QmlElementNode("Name", "Guid", aComponent.Value.ToString()));
 				lAws.LicenseManifest = new LicenseManifest();
-				lAws.LicenseManifest.Licenses.Add(License.ParseLicense(lLicense));
+				lAws.LicenseManifest.Licenses.Add(ServerFixture.CreateLicense("Component", aComponent.Value));
 			}
 			return lAws;
 		}

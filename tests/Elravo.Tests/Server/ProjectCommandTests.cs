@@ -70,10 +70,7 @@ namespace Elravo.Tests.Server
 			ServerClient lClient = Fixture.Connect();
 			lClient.Processor.RegisterMessage(typeof(PartitionStateNotificationMessage));
 			lClient.Processor.RegisterMessage(typeof(BlobDataMessage));
-			LoginMessage lLogin = lClient.NewMessage<LoginMessage>();
-			lLogin.UserName = aUser.LoginName;
-			lLogin.PasswordHash = AwsUtils.GetPasswordHash(aUser.LoginName, aUser.LoginName, lClient.Connection.Salt, false);
-			lClient.AssertOk(lClient.Send(lLogin));
+			lClient.AssertOk(lClient.Login(aUser.LoginName, aUser.LoginName));
 			return lClient;
 		}
 

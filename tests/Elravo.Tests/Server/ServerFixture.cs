@@ -131,7 +131,7 @@ namespace Elravo.Tests.Server
 			Aws.LicenseManifest = lManifest;
 		}
 
-		private static License CreateLicense(string aType, Guid aId)
+		public static License CreateLicense(string aType, Guid aId)
 		{
 			QmlElementNode lNode = new QmlElementNode("License");
 			lNode.AddNode("Type", "Value", aType);

@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
-using System.Text;
-using System.Threading;
 using AlteTec.Message;
 using AlteTec.Rpc;
 using Elravo.Server.Server.Database;
@@ -18,11 +15,6 @@ namespace Elravo.Tests.Server
 {
 	public class ServerStartTests
 	{
-		private static void AssertStatus(RpcStatusCode aExpected, RpcMessage aAnswer)
-		{
-			Assert.True(aExpected.Value == aAnswer.StatusCode.Value, aAnswer.StatusCode.Name + ": " + aAnswer.ErrorText);
-		}
-
 		private static T ReadRow<T>(RpcMessage aAnswer) where T : Row<T>, new()
 		{
 			T lRow = new T();
@@ -62,70 +54,19 @@ namespace Elravo.Tests.Server
 		/// </summary>
 		private static string RunProgram(string aHome, int aPort)
 		{
-			ProcessStartInfo lStart = new ProcessStartInfo("mono", string.Format("\"{0}\" -con -commlog -listenport={1} -adapter=127.0.0.1", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ElravoServer.exe"), aPort))
+			using (ServiceModeTests.RunningProgram lProgram = new ServiceModeTests.RunningProgram(aHome, "mono", string.Format("\"{0}\" -con -commlog -listenport={1} -adapter=127.0.0.1",
+				Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ElravoServer.exe"), aPort)))
 			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-			};
-			lStart.EnvironmentVariables["XDG_CONFIG_HOME"] = aHome;
-			StringBuilder lOutput = new StringBuilder();
-			using (Process lProcess = Process.Start(lStart))
-			{
-				lProcess.OutputDataReceived += (aSender, aArgs) => { lock (lOutput) lOutput.AppendLine(aArgs.Data); };
-				lProcess.ErrorDataReceived += (aSender, aArgs) => { lock (lOutput) lOutput.AppendLine(aArgs.Data); };
-				lProcess.BeginOutputReadLine();
-				lProcess.BeginErrorReadLine();
-				try
+				string lGuid;
+				using (ServerClient lClient = lProgram.Connect(aPort))
 				{
-					string lGuid;
-					using (ServerClient lClient = ConnectWithRetry(lProcess, aPort, lOutput))
-					{
-						RpcMessage lInfo = lClient.GetInfo();
-						lClient.AssertOk(lInfo);
-						lGuid = lInfo.GetProperties()[AwsGlobals.PropName_ServerGuid].ValueText;
-					}
-
-					Process.Start("kill", "-TERM " + lProcess.Id).WaitForExit();
-					Assert.True(lProcess.WaitForExit(30000), "no exit on SIGTERM");
-					lProcess.WaitForExit();
-					Assert.Equal(0, lProcess.ExitCode);
-					lock (lOutput)
-					{
-						Assert.Contains("Listening on tcp://127.0.0.1:" + aPort, lOutput.ToString());
-					}
-					return lGuid;
+					RpcMessage lInfo = lClient.GetInfo();
+					lClient.AssertOk(lInfo);
+					lGuid = lInfo.GetProperties()[AwsGlobals.PropName_ServerGuid].ValueText;
 				}
-				finally
-				{
-					if (!lProcess.HasExited)
-					{
-						lProcess.Kill();
-					}
-				}
-			}
-		}
-
-		private static ServerClient ConnectWithRetry(Process aProcess, int aPort, StringBuilder aOutput)
-		{
-			DateTime lEnd = DateTime.UtcNow.AddSeconds(60);
-			while (true)
-			{
-				try
-				{
-					return new ServerClient("127.0.0.1", aPort);
-				}
-				catch (Exception e)
-				{
-					if (aProcess.HasExited || DateTime.UtcNow > lEnd)
-					{
-						lock (aOutput)
-						{
-							throw new InvalidOperationException("The program did not answer:\n" + aOutput, e);
-						}
-					}
-					Thread.Sleep(250);
-				}
+				lProgram.WaitForOutput("Listening on tcp://127.0.0.1:" + aPort);
+				lProgram.StopService();
+				return lGuid;
 			}
 		}
 
@@ -186,7 +127,7 @@ namespace Elravo.Tests.Server
 				Assert.NotNull(lOther.WaitForEvent<ClientNotifyEventMessage>(e => e.EventType == ClientNotificationEventType.UserLogin && e.GuidRef == User.ServerAdminGuid));
 				Assert.NotNull(lAdmin.WaitForEvent<LicenseServerResponeNotificationMessage>(e => e.NlsStatusCode == NlsStatusCodes.Unregistered));
 				// the session is logged in: a second login on it is refused
-				AssertStatus(RpcStatusCodes.InvalidState, lAdmin.Login(User.ServerAdminUserName, ServerFixture.AdminPassword));
+				ProjectServer.AssertStatus(RpcStatusCodes.InvalidState, lAdmin.Login(User.ServerAdminUserName, ServerFixture.AdminPassword));
 			}
 		}
 
@@ -198,14 +139,14 @@ namespace Elravo.Tests.Server
 				ServerClient lClient = lServer.Connect();
 				lServer.AddUser("anna", "secret");
 
-				AssertStatus(RpcStatusCodes.InvalidPassword, lClient.Login(User.ServerAdminUserName, "wrong"));
+				ProjectServer.AssertStatus(RpcStatusCodes.InvalidPassword, lClient.Login(User.ServerAdminUserName, "wrong"));
 				// without a licence only the server admin may log in
-				AssertStatus(RpcStatusCodes.NoLicense, lClient.Login("anna", "secret"));
-				AssertStatus(RpcStatusCodes.NoLicense, lClient.Login("nobody", "secret"));
+				ProjectServer.AssertStatus(RpcStatusCodes.NoLicense, lClient.Login("anna", "secret"));
+				ProjectServer.AssertStatus(RpcStatusCodes.NoLicense, lClient.Login("nobody", "secret"));
 
 				lServer.SetLicense();
-				AssertStatus(RpcStatusCodes.UserNotFound, lClient.Login("nobody", "secret"));
-				AssertStatus(RpcStatusCodes.NoCAL, lClient.Login("anna", "secret"));
+				ProjectServer.AssertStatus(RpcStatusCodes.UserNotFound, lClient.Login("nobody", "secret"));
+				ProjectServer.AssertStatus(RpcStatusCodes.NoCAL, lClient.Login("anna", "secret"));
 			}
 		}
 
@@ -222,7 +163,7 @@ namespace Elravo.Tests.Server
 				ServerClient lFirst = lServer.Connect();
 
 				lServer.SetLicense(lCal);
-				AssertStatus(RpcStatusCodes.Underlicensed, lFirst.Login("anna", "secret"));
+				ProjectServer.AssertStatus(RpcStatusCodes.Underlicensed, lFirst.Login("anna", "secret"));
 
 				lServer.SetLicense(lCal, lCal);
 				RpcMessage lAnswer = lFirst.Login("anna", "secret");
@@ -242,7 +183,7 @@ namespace Elravo.Tests.Server
 				lServer.ConnectAsAdmin();
 
 				RpcMessage lAnswer = lServer.Connect().Login(User.ServerAdminUserName, ServerFixture.AdminPassword);
-				AssertStatus(RpcStatusCodes.LoginNotAllowed, lAnswer);
+				ProjectServer.AssertStatus(RpcStatusCodes.LoginNotAllowed, lAnswer);
 				Assert.Equal(AwsGlobals.ReasonAccountUsed, lAnswer.ErrorTags[AwsGlobals.ReasonCode]);
 				Assert.Equal(NetUtils.GetMachineName(), lAnswer.ErrorTags[AwsGlobals.MachineName]);
 			}
@@ -260,7 +201,7 @@ namespace Elravo.Tests.Server
 				Assert.NotNull(lOther.WaitForEvent<ClientNotifyEventMessage>(e => e.EventType == ClientNotificationEventType.UserLogoff && e.GuidRef == User.ServerAdminGuid));
 
 				// no longer logged in, and no longer in the way of a new admin login
-				AssertStatus(RpcStatusCodes.InvalidState, lAdmin.Logout());
+				ProjectServer.AssertStatus(RpcStatusCodes.InvalidState, lAdmin.Logout());
 				lOther.AssertOk(lOther.Login(User.ServerAdminUserName, ServerFixture.AdminPassword));
 			}
 		}

@@ -178,7 +178,7 @@ namespace Elravo.Tests.Server
 		/// A program started with XDG_CONFIG_HOME set, its output collected; killed on Dispose if it
 		/// still runs.
 		/// </summary>
-		private sealed class RunningProgram : IDisposable
+		internal sealed class RunningProgram : IDisposable
 		{
 			private readonly Process mProcess;
 			private readonly StringBuilder mOutput = new StringBuilder();

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 using AlteTec.Message;
 using AlteTec.Rpc;
 using Elravo.Server.Shared;
 using Elravo.Server.Shared.Rows;
 using Elravo.Utils.Qml;
+using Elravo.Utils.StaticUtils;
 using QuataTro.Licensing;
 using Xunit;
 
@@ -56,20 +55,13 @@ namespace Elravo.Tests.Shared
 			Assert.Equal(lServerGuid, lProps["SrvGuid"].AsGuid());
 		}
 
-		private static string Md5Hex(string aText)
-		{
-			using (MD5 lMd5 = MD5.Create())
-			{
-				return BitConverter.ToString(lMd5.ComputeHash(Encoding.UTF8.GetBytes(aText))).Replace("-", "");
-			}
-		}
-
 		[Fact]
 		public void PasswordHash_IsSaltedUpperMd5_OfPlainOrPrehashedPassword()
 		{
-			string lExpected = Md5Hex("serveradmin_" + Md5Hex("Geheim!") + "_s4lt");
+			string lPlain = CryptoUtils.GetHashAsString(HashType.MD5, "Geheim!");
+			string lExpected = CryptoUtils.GetHashAsString(HashType.MD5, "serveradmin_" + lPlain + "_s4lt");
 			Assert.Equal(lExpected, AwsUtils.GetPasswordHash("ServerAdmin", "Geheim!", "s4lt", false));
-			Assert.Equal(lExpected, AwsUtils.GetPasswordHash("ServerAdmin", Md5Hex("Geheim!").ToLower(), "s4lt", true));
+			Assert.Equal(lExpected, AwsUtils.GetPasswordHash("ServerAdmin", lPlain.ToLower(), "s4lt", true));
 			Assert.NotEqual(lExpected, AwsUtils.GetPasswordHash("ServerAdmin", "Geheim!", "other", false));
 		}
 

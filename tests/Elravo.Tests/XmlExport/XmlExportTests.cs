@@ -5,22 +5,16 @@ using System.Linq;
 using System.Xml.Linq;
 using Elravo.ModelFramework;
 using Elravo.Models;
-using Elravo.Models.Assets;
 using Elravo.Models.Entities;
 using Elravo.Models.General;
 using Elravo.Models.General.ModelCustomization;
 using Elravo.Models.General.ModelCustomization.Tools;
-using Elravo.Models.Journeys;
-using Elravo.Models.Notes;
 using Elravo.Models.Story;
-using Elravo.Models.Worlds;
 using Elravo.Reporting.Shared;
 using Elravo.Reporting.Shared.ViewModels;
 using Elravo.Reporting.XmlContentExport;
 using Elravo.Reporting.XmlContentExport.ViewModels;
 using Elravo.Utils.Manifests;
-using Elravo.Utils.Qml;
-using Elravo.Utils.StaticUtils;
 using Xunit;
 
 namespace Elravo.Tests.XmlExport
@@ -42,105 +36,43 @@ namespace Elravo.Tests.XmlExport
 			sNoteNs = aDoc.Root.GetNamespaceOfPrefix("n");
 			return aDoc;
 		}
-		private const int cEnglish = 1033;
-		private const int cGerman = 1031;
-
 		private FlowFragment mProject;
 		private FeatureBlueprint mStats;
-		private TraitOverride mStrength, mMotto;
+		private TraitOverride mStrength;
 		private FeatureOverride mCharacterStats;
 		private TraitOverride mCharacterStrength;
 		private Entity mAlice;
 		private Dialog mGreeting;
 		private Pin mGreetingIn;
 		private Jump mJump;
-		private Entity mGone;
+		private Guid mGoneId;
 
 		#region Project
 
-		private static T Named<T>(T aModel, string aName) where T : BusinessModel
-		{
-			aModel.DisplayName = aName;
-			ElravoLocalizedTextAttachedModel.SetText(aModel, "DisplayName", cEnglish, aName);
-			return aModel;
-		}
-
-		private static TraitOverride Layer(FeatureBase aFeature, TraitBase aBase, TraitOverride.TraitLayers aLayer)
-		{
-			return aFeature.AddTrait(new TraitOverride { TraitLayer = aLayer, BaseTrait = new ModelReference<TraitBase>(aBase.Id) });
-		}
-
-		private static TraitOverride Property<T>(FeatureBlueprint aFeature, string aTechnicalName) where T : TraitTemplate
-		{
-			var lTrait = Layer(aFeature, TraitManager.Instance.GetBasicTrait<T>(), TraitOverride.TraitLayers.OverrideForAllFlows);
-			lTrait.TechnicalName = aTechnicalName;
-			lTrait.DisplayNameMultiLanguageText = new ElravoMultiLanguageText(cEnglish, aTechnicalName);
-			lTrait.DisplayNameMultiLanguageText.Strings[cGerman] = aTechnicalName + "-de";
-			return lTrait;
-		}
-
-		private Entity Character(string aName, double aStrength)
-		{
-			var lEntity = mProject.AddChild(Named(new Entity(), aName));
-			lEntity.FeatureStorage = new FeatureStorage { OriginTemplate = new ModelReference<ModelTemplate>(mCharacterStats.Parent.Id), Parent = lEntity };
-			var lFeature = lEntity.FeatureStorage.AddFeature(new FeatureOverride { BaseFeature = new ModelReference<FeatureBase>(mCharacterStats.Id) });
-			foreach (var lTrait in mCharacterStats.Traits)
-			{
-				Layer(lFeature, lTrait, TraitOverride.TraitLayers.Value);
-			}
-			lFeature.Traits.First().SetProperty("Value", aStrength);
-			return lEntity;
-		}
-
 		/// <summary>
-		/// A top-level flow with a feature, a template, two entities made from it, a chapter with a
-		/// dialog, a hub, a jump, a comment and a note, a location with a spot, an asset, links
-		/// (one to a deleted entity) and a journey; it becomes the current project.
+		/// The example's project (XmlExportExample builds it as the host would) becomes the current
+		/// project; the models the tests look at are picked from it.
 		/// </summary>
 		private void BuildProject()
 		{
-			mProject = Named(new FlowFragment(), "Project: One");
-			mStats = mProject.AddChild(Named(new FeatureBlueprint { TechnicalName = "Stats" }, "Stats"));
-			mStrength = Property<NumberTraitTemplate>(mStats, "Strength");
-			mStrength.SetProperty("Value", 10.0);
-			mMotto = Property<ShortTextTraitTemplate>(mStats, "Motto");
-			var lCharacter = mProject.AddChild(new ModelTemplate { TechnicalName = "Character" });
-			mCharacterStats = lCharacter.AddChild(new FeatureOverride { FeatureLayer = FeatureOverride.FeatureLayers.FeatureOverriden, BaseFeature = new ModelReference<FeatureBase>(mStats.Id) });
-			mCharacterStrength = Layer(mCharacterStats, mStrength, TraitOverride.TraitLayers.OverrideForCurrentFlow);
-			mCharacterStrength.SetProperty("Value", 50.0);
-			Layer(mCharacterStats, mMotto, TraitOverride.TraitLayers.Template);
-			mAlice = Character("Alice", 70.0);
-			Character("Bob", 20.0);
-
-			var lMap = mProject.AddChild(Named(new Asset { AssetFilename = "map.png", Category = FileCategory.Names.Image }, "Map"));
-			var lTown = mProject.AddChild(Named(new Location(), "Town"));
-			lTown.BackgroundImageAsset = new ModelDependency(lTown, lMap);
-			lTown.AddChild(Named(new Spot(), "Well"));
-
-			var lChapter = mProject.AddChild(Named(new FlowFragment(), "Chapter"));
-			mGreeting = lChapter.AddChild(Named(new Dialog(), "Greeting"));
-			ElravoLocalizedTextAttachedModel.SetText(mGreeting, DiagramItem.TextProperty, cEnglish, "Hello <you>!");
-			ElravoLocalizedTextAttachedModel.SetText(mGreeting, DiagramItem.TextProperty, cGerman, "Hallo!");
-			mGreetingIn = mGreeting.AddInputPin("");
-			mGreeting.AddOutputPin("seen = true");
-			lChapter.AddChild(new Hub());
-			mJump = lChapter.AddChild(new Jump());
-			mJump.Target = new ModelDependency(mJump, mGreeting);
-			mJump.TargetPinReference = new ModelReference<Pin>(mGreetingIn.Id);
-			var lComment = lChapter.AddChild(new Comment { CreatedBy = "me" });
-			ElravoLocalizedTextAttachedModel.SetText(lComment, DiagramItem.TextProperty, CommonConstsId, "plain");
-			lChapter.AddChild(new Note { CachedScratchMl = QmlDocument.CreateFromString("<Doc><Content><P>Ask <E EntityGuid=\"" + mAlice.Id + "\">Alice</E></P><Selection /></Content></Doc>") });
-
-			mProject.AddChild(new Link()).Target = new ModelDependency(mProject, mAlice);
-			mGone = new Entity();
-			mProject.AddChild(new Link()).Target = new ModelDependency(mProject, mGone);
-			ModelRepository.Instance.Remove(mGone);
-			mProject.AddChild(Named(new Journey(), "Walk")).AddPoint(JourneyPointTypes.Pin, JourneyReachedByActionTypes.Start, mGreetingIn);
-
+			mProject = XmlExportExample.Program.BuildProject();
 			ElravoApp.Instance.CurrentProject = mProject;
+			mStats = Child<FeatureBlueprint>(mProject, "Stats");
+			mStrength = mStats.Traits.First();
+			mCharacterStats = (FeatureOverride)Child<ModelTemplate>(mProject, null).Children.Single();
+			mCharacterStrength = mCharacterStats.Traits.First();
+			mAlice = Child<Entity>(mProject, "Alice");
+			var lChapter = Child<FlowFragment>(mProject, "Chapter 1");
+			mGreeting = Child<Dialog>(lChapter, "Greeting");
+			mGreetingIn = mGreeting.InputPins[0];
+			mJump = Child<Jump>(lChapter, "Back");
+			mGoneId = Child<Link>(mProject, "Broken link").Target.CurrentModel.Guid;
 		}
 
-		private static int CommonConstsId { get { return Elravo.Localization.CommonConsts.sUnlocalizedStringLanguageId; } }
+		private static T Child<T>(HierarchicalModel aParent, string aName) where T : BaseModel
+		{
+			return aParent.Children.OfType<T>().First(aM => aName == null || aM.DisplayName == aName);
+		}
 
 		private static bool Run(XmlReportSettingsModel aSettings, ProgressSegment aProgress = null)
 		{
@@ -190,12 +122,12 @@ namespace Elravo.Tests.XmlExport
 				Assert.Equal(mGreetingIn.Id.ToString(), (string)lTarget.Attribute("PinRef"));
 				Assert.Equal("2", (string)lContent.Element(sNs + "Dialog").Element(sNs + "Pins").Attribute("Count"));
 				Assert.Equal(@"Assets\Image\", (string)lContent.Element(sNs + "Asset").Element(sNs + "AssetPath"));
-				Assert.Equal("me", (string)lContent.Element(sNs + "Comment").Element(sNs + "CreatedBy"));
+				Assert.Equal("author", (string)lContent.Element(sNs + "Comment").Element(sNs + "CreatedBy"));
 				Assert.Equal((string)lContent.Element(sNs + "Asset").Attribute("Guid"), (string)lContent.Element(sNs + "Location").Element(sNs + "BackgroundImage").Attribute("GuidRef"));
 				var lNote = lContent.Element(sNs + "Note").Element(sNs + "NoteContent").Element(sNoteNs + "Content");
-				Assert.Equal(mAlice.Id.ToString(), (string)lNote.Descendants(sNoteNs + "E").Single().Attribute(sNoteNs + "EntityGuid"));
+				Assert.Equal(mAlice.Id.ToString(), (string)lNote.Descendants(sNoteNs + "Entity").Single().Attribute(sNoteNs + "EntityGuid"));
 				Assert.Empty(lNote.Descendants(sNoteNs + "Selection"));
-				var lPoint = lContent.Element(sNs + "Journey").Element(sNs + "JourneyPoints").Element(sNs + "JourneyPoint");
+				var lPoint = lContent.Element(sNs + "Journey").Element(sNs + "JourneyPoints").Elements().Single(aP => (string)aP.Attribute("Type") == "Pin");
 				Assert.Equal(mGreeting.Id.ToString(), (string)lPoint.Element(sNs + "Target").Attribute("GuidRef"));
 				var lAliceFeature = ById(lDoc, mAlice.Id).Element(sNs + "Features").Element(sNs + "Feature");
 				Assert.Equal("Stats", (string)lAliceFeature.Attribute("Name"));
@@ -207,7 +139,7 @@ namespace Elravo.Tests.XmlExport
 				Assert.Contains(lRoot.Descendants(sNs + "Node"), aN => (string)aN.Attribute("Guid") == mGreeting.Id.ToString() && (string)aN.Parent.Attribute("Type") == "FlowFragment");
 
 				var lErrors = lDoc.Root.Element(sNs + "ExportErrors").Elements(sNs + "Error").Select(aE => aE.Value).ToList();
-				Assert.Contains(lErrors, aE => aE.Contains("has broken reference to " + mGone.Id));
+				Assert.Contains(lErrors, aE => aE.Contains("has broken reference to " + mGoneId));
 			}
 			finally
 			{
@@ -247,7 +179,7 @@ namespace Elravo.Tests.XmlExport
 			BuildProject();
 			var lSettings = new XmlReportSettingsModel();
 			var lViewModel = new XmlContentSettingsViewModel(new ReportPluginInfo(), lSettings);
-			string lDefault = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), FileUtils.ToFilename("Project: One") + ".xml");
+			string lDefault = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Example Project.xml");
 			Assert.Equal(lDefault, lViewModel.Filename);
 			Assert.Equal(lDefault, lSettings.Filename);
 
@@ -292,7 +224,7 @@ namespace Elravo.Tests.XmlExport
 
 			// a template layer that changes nothing is not written: its feature points at the blueprint's property
 			var lRefs = ById(lDoc, mCharacterStats.Id).Element(sNs + "PropertyDefinitions").Elements().Select(aE => (string)aE.Attribute("GuidRef"));
-			Assert.Equal(new[] { mCharacterStrength.Id.ToString(), mMotto.Id.ToString() }, lRefs);
+			Assert.Equal(new[] { mCharacterStrength.Id }.Concat(mStats.Traits.Skip(1).Select(aT => aT.Id)).Select(aId => aId.ToString()), lRefs);
 			Assert.Equal(2, lDoc.Descendants(sNs + "TextPropertyDefinition").Count());
 
 			// both entities point at the one definition of the template's feature
@@ -307,9 +239,9 @@ namespace Elravo.Tests.XmlExport
 			var lText = ById(lDoc, mGreeting.Id).Element(sNs + "Text");
 			Assert.Equal("2", (string)lText.Attribute("Count"));
 			var lStrings = lText.Elements(sNs + "LocalizedString").ToDictionary(aE => (string)aE.Attribute("Lang"), aE => aE);
-			Assert.Equal("Hello <you>!", lStrings["en-US"].Value);
+			Assert.Equal("Hello <stranger>!", lStrings["en-US"].Value);
 			Assert.IsType<XCData>(lStrings["en-US"].FirstNode);
-			Assert.Equal("Hallo!", lStrings["de-DE"].Value);
+			Assert.Equal("Hallo Fremder!", lStrings["de-DE"].Value);
 
 			var lComment = lDoc.Root.Element(sNs + "Content").Element(sNs + "Comment");
 			Assert.Equal("", (string)lComment.Element(sNs + "Text").Element(sNs + "LocalizedString").Attribute("Lang"));
@@ -318,7 +250,7 @@ namespace Elravo.Tests.XmlExport
 			Assert.Equal("Jump to Greeting", ById(lDoc, mJump.Id).Element(sNs + "DisplayName").Value);
 
 			var lNames = ById(lDoc, mStrength.Id).Element(sNs + "DisplayName").Elements().Select(aE => (string)aE.Attribute("Lang") + "=" + aE.Value);
-			Assert.Equal(new[] { "en-US=Strength", "de-DE=Strength-de" }, lNames);
+			Assert.Equal(new[] { "en-US=Strength", "de-DE=Stärke" }, lNames);
 			Assert.Equal("Strength", ById(lDoc, mStrength.Id).Element(sNs + "TechnicalName").Value);
 		}
 	}

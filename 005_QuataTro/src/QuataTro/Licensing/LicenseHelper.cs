@@ -1,6 +1,5 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
+using Elravo.Utils.StaticUtils;
 
 namespace QuataTro.Licensing
 {
@@ -12,11 +11,7 @@ namespace QuataTro.Licensing
         /// </summary>
         public static string CreateQueryInfo()
         {
-            using (MD5 lMd5 = MD5.Create())
-            {
-                byte[] lHash = lMd5.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName.ToUpperInvariant()));
-                return BitConverter.ToString(lHash).Replace("-", string.Empty);
-            }
+            return CryptoUtils.GetHashAsString(HashType.MD5, Environment.MachineName.ToUpperInvariant());
         }
     }
 }

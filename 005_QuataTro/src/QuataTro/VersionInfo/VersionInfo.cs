@@ -8,7 +8,7 @@ namespace QuataTro.VersionInfo
     /// The list of product versions announced by the license server:
     /// &lt;VersionInfos&gt;&lt;VersionInfo .../&gt;...&lt;/VersionInfos&gt;.
     /// </summary>
-    public class VersionInfo : IQmlSerializable, IQmlDeserializable, ICloneable
+    public class VersionInfo : IQmlSerializable, ICloneable
     {
         public const string TagVersionInfos = "VersionInfos";
 
@@ -27,21 +27,6 @@ namespace QuataTro.VersionInfo
                 lItem.AddToQml(lNode);
             }
             aNode.AddNode(lNode);
-        }
-
-        /// <summary>
-        /// Reads the items of the VersionInfos node, sorted by product, platform and newest version first.
-        /// </summary>
-        public void ReadFromQml(QmlElementNode aNode)
-        {
-            Items.Clear();
-            foreach (QmlElementNode lNode in aNode.SelectNodes(VersionInfoItem.TagVersionInfo))
-            {
-                var lItem = new VersionInfoItem();
-                lItem.ReadFromQml(lNode);
-                Items.Add(lItem);
-            }
-            Items.Sort();
         }
 
         public object Clone()

@@ -24,7 +24,7 @@ namespace Elravo.ServiceApi
 
 		#region Properties
 
-		public string Name { get; protected set; }
+		public string Name { get; private set; }
 
 		/// <summary>
 		/// The logger the manager started the worker with.
@@ -76,8 +76,6 @@ namespace Elravo.ServiceApi
 		{
 			Logger = aLogger;
 			Scheduler.Logger = Logger;
-			mStopRequested = false;
-			mStartedEvent.Reset();
 			mThread = new Thread(ThreadLoop) { Name = Name, IsBackground = true };
 			mThread.Start();
 			mStartedEvent.WaitOne();
@@ -91,11 +89,7 @@ namespace Elravo.ServiceApi
 		{
 			mStopRequested = true;
 			mWakeEvent.Set();
-			if (mThread != null)
-			{
-				mThread.Join();
-				mThread = null;
-			}
+			mThread.Join();
 		}
 
 		private void ThreadLoop()

@@ -32,7 +32,7 @@ namespace Elravo.ServiceApi
 				ServiceName = ServiceName,
 				DisplayName = ServiceDisplayName,
 				Description = ServiceDescription,
-				ServicesDependedOn = Dependencies ?? new string[0]
+				ServicesDependedOn = Dependencies
 			};
 			Installers.Add(lProcessInstaller);
 			Installers.Add(lServiceInstaller);

@@ -47,7 +47,6 @@ namespace Elravo.ServiceApi
 		/// </summary>
 		protected virtual void BeforeServiceStartup()
 		{
-			mLogger.Info("Starting service {0}", ServiceName);
 		}
 
 		/// <summary>

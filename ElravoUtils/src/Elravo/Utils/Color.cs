@@ -6,7 +6,7 @@ namespace Elravo.Utils.Color
     /// <summary>
     /// Keeps the namespace Elravo.Utils.Color in existence.
     /// </summary>
-    internal static class ColorNamespace
+    internal static class NamespaceDoc
     {
     }
 }

@@ -32,9 +32,9 @@ namespace Elravo.Utils
         public static void Initialize(string[] aArgs)
         {
             var lSwitches = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string lArg in aArgs ?? new string[0])
+            foreach (string lArg in aArgs)
             {
-                if (lArg == null || lArg.Length < 2 || lArg[0] != '-')
+                if (lArg.Length < 2 || lArg[0] != '-')
                 {
                     continue;
                 }

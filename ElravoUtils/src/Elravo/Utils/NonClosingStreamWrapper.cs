@@ -45,11 +45,6 @@ namespace Elravo.Utils
             get { return mInner.CanWrite; }
         }
 
-        public override bool CanTimeout
-        {
-            get { return mInner.CanTimeout; }
-        }
-
         public override long Length
         {
             get { return mInner.Length; }
@@ -59,18 +54,6 @@ namespace Elravo.Utils
         {
             get { return mInner.Position; }
             set { mInner.Position = value; }
-        }
-
-        public override int ReadTimeout
-        {
-            get { return mInner.ReadTimeout; }
-            set { mInner.ReadTimeout = value; }
-        }
-
-        public override int WriteTimeout
-        {
-            get { return mInner.WriteTimeout; }
-            set { mInner.WriteTimeout = value; }
         }
 
         #endregion
@@ -87,11 +70,6 @@ namespace Elravo.Utils
             return mInner.Read(aBuffer, aOffset, aCount);
         }
 
-        public override int ReadByte()
-        {
-            return mInner.ReadByte();
-        }
-
         public override long Seek(long aOffset, SeekOrigin aOrigin)
         {
             return mInner.Seek(aOffset, aOrigin);
@@ -105,11 +83,6 @@ namespace Elravo.Utils
         public override void Write(byte[] aBuffer, int aOffset, int aCount)
         {
             mInner.Write(aBuffer, aOffset, aCount);
-        }
-
-        public override void WriteByte(byte aValue)
-        {
-            mInner.WriteByte(aValue);
         }
 
         #endregion

@@ -209,13 +209,10 @@ namespace Elravo.ModelFramework
             CurrentModel = new CurrentModelReference(Guid.Empty);
         }
 
-        public ModelDependency(HierarchicalModel aOwner, BaseModel aTarget) : this()
+        public ModelDependency(HierarchicalModel aOwner, BaseModel aTarget)
         {
             Parent = aOwner;
-            if (aTarget != null)
-            {
-                CurrentModel = new CurrentModelReference(aTarget.Id);
-            }
+            CurrentModel = new CurrentModelReference(aTarget.Id);
         }
 
         public CurrentModelReference CurrentModel { get; private set; }

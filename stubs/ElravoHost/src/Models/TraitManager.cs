@@ -4,10 +4,8 @@
 
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
-using Elravo.Localization;
 using Elravo.ModelFramework;
+using Elravo.Utils.StaticUtils;
 
 namespace Elravo.Models.General.ModelCustomization.Tools
 {
@@ -108,10 +106,7 @@ namespace Elravo.Models.General.ModelCustomization.Tools
 
         private static Guid MakeMarkerId(string aKind, Type aModelType)
         {
-            using (var lMd5 = MD5.Create())
-            {
-                return new Guid(lMd5.ComputeHash(Encoding.UTF8.GetBytes(aKind + aModelType.FullName)));
-            }
+            return new Guid(CryptoUtils.GetHashAsString(HashType.MD5, aKind + aModelType.FullName));
         }
 
         #endregion

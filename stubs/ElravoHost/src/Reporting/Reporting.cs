@@ -63,15 +63,10 @@ namespace Elravo.Reporting.Shared
         }
 
         /// <summary>
-        /// Restores stored settings: the Filename attribute.
+        /// Restores stored settings; the stand-in stores none.
         /// </summary>
         public virtual void ReadFromQml(QmlElementNode aNode)
         {
-            string lFilename = aNode.Attributes[cFilenameProperty];
-            if (lFilename != null)
-            {
-                Filename = lFilename;
-            }
         }
     }
 

@@ -58,7 +58,7 @@ namespace Elravo.Utils.Bootstrapping
 			// the executable's folder; under mono-service the application base is the current folder
 			Assembly lEntryAssembly = GetType().Assembly;
 			string lManifestFile = Path.Combine(Path.GetDirectoryName(lEntryAssembly.Location), mManifestFilename);
-			ApplicationManifest lManifest = ApplicationManifest.Load(lManifestFile, ApplicationName, ApplicationTechnicalName, lEntryAssembly);
+			ApplicationManifest lManifest = ApplicationManifest.Load(lManifestFile, ApplicationTechnicalName, lEntryAssembly);
 			Directory.CreateDirectory(lManifest.ApplicationProfilePath);
 
 			if (!DisableNitroLogger)
@@ -78,9 +78,6 @@ namespace Elravo.Utils.Bootstrapping
 				BootLogger = new DummyLogger();
 			}
 			ApplicationManifest.AppLogger = BootLogger;
-
-			BootLogger.Info("{0} starting; manifest {1}{2}", ApplicationName, lManifestFile,
-				File.Exists(lManifestFile) ? string.Empty : " not found, defaults used");
 		}
 
 		/// <summary>
@@ -88,10 +85,6 @@ namespace Elravo.Utils.Bootstrapping
 		/// </summary>
 		public void TearDown()
 		{
-			if (BootLogger != null)
-			{
-				BootLogger.Info("{0} stopped", ApplicationName);
-			}
 			NitroLogger.DetachAll();
 		}
 

@@ -8,18 +8,11 @@ namespace Elravo.Utils.Logger
 	/// </summary>
 	internal class ConsoleLogger : Logger
 	{
-		private static readonly object sConsoleLock = new object();
-
 		private const string cTimeFormat = "HH:mm:ss.fff";
 
 		protected internal override void WriteEntry(DateTime aTime, LogEntryType aType, string aSource, string aText)
 		{
-			string lLine = FormatLine(cTimeFormat, aTime, aType, aSource, aText);
-			lock (sConsoleLock)
-			{
-				Console.Out.WriteLine(lLine);
-				Console.Out.Flush();
-			}
+			Console.Out.WriteLine(FormatLine(cTimeFormat, aTime, aType, aSource, aText));
 		}
 	}
 }

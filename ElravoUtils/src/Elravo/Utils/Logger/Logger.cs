@@ -30,14 +30,6 @@ namespace Elravo.Utils.Logger
 
 		#endregion
 
-		#region Construction
-
-		protected Logger()
-		{
-		}
-
-		#endregion
-
 		#region Entries
 
 		public void AddEntry(LogEntryType aType, string aFormat, params object[] aArgs)

@@ -87,14 +87,7 @@ namespace Elravo.Utils.Logger
 			}
 			foreach (Logger lTarget in lTargets)
 			{
-				try
-				{
-					lTarget.WriteEntry(aTime, aType, aSource, aText);
-				}
-				catch
-				{
-					// one failing target does not keep the others from writing
-				}
+				lTarget.WriteEntry(aTime, aType, aSource, aText);
 			}
 		}
 	}

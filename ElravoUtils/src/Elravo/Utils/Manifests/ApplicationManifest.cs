@@ -17,8 +17,7 @@ namespace Elravo.Utils.Manifests
 	{
 		private static readonly object sThisLock = new object();
 		private static ApplicationManifest sInstance;
-		private static Logger.Logger sAppLogger;
-		private static bool? sIsUnitTested;
+		private static Logger.Logger sAppLogger = new Logger.DummyLogger();
 
 		private string mLogPath;
 
@@ -33,8 +32,7 @@ namespace Elravo.Utils.Manifests
 					if (sInstance == null)
 					{
 						Assembly lEntry = Assembly.GetEntryAssembly() ?? typeof(ApplicationManifest).Assembly;
-						string lTechnicalName = lEntry.GetName().Name;
-						sInstance = new ApplicationManifest(lTechnicalName, lTechnicalName, lEntry, AppDomain.CurrentDomain.BaseDirectory);
+						sInstance = new ApplicationManifest(lEntry.GetName().Name, lEntry, AppDomain.CurrentDomain.BaseDirectory);
 					}
 					return sInstance;
 				}
@@ -46,27 +44,10 @@ namespace Elravo.Utils.Manifests
 		/// </summary>
 		internal static Logger.Logger AppLogger
 		{
-			get
-			{
-				lock (sThisLock)
-				{
-					if (sAppLogger == null)
-					{
-						sAppLogger = new Logger.DummyLogger();
-					}
-					return sAppLogger;
-				}
-			}
-			set
-			{
-				lock (sThisLock)
-				{
-					sAppLogger = value;
-				}
-			}
+			get { return sAppLogger; }
+			set { sAppLogger = value; }
 		}
 
-		internal string ApplicationName { get; private set; }
 		internal string ApplicationTechnicalName { get; private set; }
 
 		/// <summary>
@@ -100,14 +81,7 @@ namespace Elravo.Utils.Manifests
 		/// </summary>
 		public bool IsUnitTested
 		{
-			get
-			{
-				if (sIsUnitTested == null)
-				{
-					sIsUnitTested = AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name.StartsWith("xunit", StringComparison.OrdinalIgnoreCase));
-				}
-				return sIsUnitTested.Value;
-			}
+			get { return AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name.StartsWith("xunit", StringComparison.OrdinalIgnoreCase)); }
 		}
 
 		/// <summary>
@@ -130,9 +104,8 @@ namespace Elravo.Utils.Manifests
 
 		#region Construction
 
-		private ApplicationManifest(string aApplicationName, string aTechnicalName, Assembly aEntryAssembly, string aBasePath)
+		private ApplicationManifest(string aTechnicalName, Assembly aEntryAssembly, string aBasePath)
 		{
-			ApplicationName = aApplicationName;
 			ApplicationTechnicalName = aTechnicalName;
 			EntryAssembly = aEntryAssembly;
 			BasePath = EndWithSeparator(aBasePath);
@@ -160,9 +133,9 @@ namespace Elravo.Utils.Manifests
 		/// &lt;/ApplicationManifest&gt;
 		/// </code>
 		/// </summary>
-		internal static ApplicationManifest Load(string aFileName, string aApplicationName, string aTechnicalName, Assembly aEntryAssembly)
+		internal static ApplicationManifest Load(string aFileName, string aTechnicalName, Assembly aEntryAssembly)
 		{
-			var lManifest = new ApplicationManifest(aApplicationName, aTechnicalName, aEntryAssembly, Path.GetDirectoryName(aFileName));
+			var lManifest = new ApplicationManifest(aTechnicalName, aEntryAssembly, Path.GetDirectoryName(aFileName));
 			if (File.Exists(aFileName))
 			{
 				var lDocument = new XmlDocument();
@@ -205,14 +178,7 @@ namespace Elravo.Utils.Manifests
 		{
 			string lText = string.IsNullOrEmpty(aTitle) ? aMessage : aTitle + ": " + aMessage;
 			GetLogger().Error("Fatal error, exiting: {0}", lText);
-			try
-			{
-				Console.Error.WriteLine(lText);
-			}
-			catch
-			{
-				// the process ends anyway
-			}
+			Console.Error.WriteLine(lText);
 			Environment.Exit(1);
 		}
 
@@ -222,7 +188,7 @@ namespace Elravo.Utils.Manifests
 
 		private static string ReadElement(XmlElement aRoot, string aName)
 		{
-			XmlNode lNode = aRoot == null ? null : aRoot.SelectSingleNode(aName);
+			XmlNode lNode = aRoot.SelectSingleNode(aName);
 			return lNode == null ? null : lNode.InnerText.Trim();
 		}
 

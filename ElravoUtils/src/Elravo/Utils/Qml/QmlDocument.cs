@@ -128,13 +128,6 @@ namespace Elravo.Utils.Qml
 #endregion
 
 #region Writing
-		public override string ToString()
-		{
-			var lText = new StringWriter();
-			Write(lText, new QmlWriteSettings());
-			return lText.ToString();
-		}
-
 		/// <summary>
 		/// The document as UTF-8 bytes in a MemoryStream (positioned at its start) whose buffer can
 		/// be read.

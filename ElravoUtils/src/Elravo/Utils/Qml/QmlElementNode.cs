@@ -195,7 +195,6 @@ namespace Elravo.Utils.Qml
 
 		internal void Save(Stream aStream, QmlWriteSettings aSettings)
 		{
-			aSettings = aSettings ?? new QmlWriteSettings();
 			var lXmlSettings = CreateXmlSettings(aSettings);
 			lXmlSettings.Encoding = aSettings.DeclarationEncoding ?? new UTF8Encoding(false);
 			using (XmlWriter lWriter = XmlWriter.Create(aStream, lXmlSettings))
@@ -206,7 +205,6 @@ namespace Elravo.Utils.Qml
 
 		internal void Write(TextWriter aTextWriter, QmlWriteSettings aSettings)
 		{
-			aSettings = aSettings ?? new QmlWriteSettings();
 			using (XmlWriter lWriter = XmlWriter.Create(aTextWriter, CreateXmlSettings(aSettings)))
 			{
 				WriteTo(lWriter, aSettings);

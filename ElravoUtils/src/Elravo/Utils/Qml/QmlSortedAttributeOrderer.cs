@@ -8,9 +8,9 @@ namespace Elravo.Utils.Qml
 	/// Writes attributes sorted by name (ordinal), so the written form does not depend on the order
 	/// in which they were set.
 	/// </summary>
-	public class QmlSortedAttributeOrderer : QmlAttributeOrderer
+	public class QmlSortedAttributeOrderer
 	{
-		public override IEnumerable<KeyValuePair<string, string>> Order(IEnumerable<KeyValuePair<string, string>> aAttributes)
+		public IEnumerable<KeyValuePair<string, string>> Order(IEnumerable<KeyValuePair<string, string>> aAttributes)
 		{
 			return aAttributes.OrderBy(aPair => aPair.Key, StringComparer.Ordinal);
 		}

@@ -19,7 +19,7 @@ namespace Elravo.Utils.Qml
 		/// <summary>
 		/// Attribute order; null keeps the order in which they were set.
 		/// </summary>
-		public QmlAttributeOrderer AttributeOrderer { get; set; }
+		public QmlSortedAttributeOrderer AttributeOrderer { get; set; }
 
 		/// <summary>
 		/// Comments are written as they were read or given, so their lines keep their alignment.

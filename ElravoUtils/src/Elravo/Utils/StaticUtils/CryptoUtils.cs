@@ -342,29 +342,13 @@ namespace Elravo.Utils.StaticUtils
             {
                 return "SHA256";
             }
-            if (aHash is SHA384)
-            {
-                return "SHA384";
-            }
-            if (aHash is SHA512)
-            {
-                return "SHA512";
-            }
             return "SHA1";
         }
 
         private static RSACryptoServiceProvider CreateRsa(RSAParameters aKey)
         {
             var lRsa = new RSACryptoServiceProvider();
-            try
-            {
-                lRsa.ImportParameters(aKey);
-            }
-            catch
-            {
-                lRsa.Dispose();
-                throw;
-            }
+            lRsa.ImportParameters(aKey);
             return lRsa;
         }
 

@@ -58,16 +58,7 @@ namespace Elravo.Utils.StaticUtils
         /// </summary>
         public static void Fail(string aFormat, params object[] aArgs)
         {
-            string lText;
-            try
-            {
-                lText = aArgs != null && aArgs.Length > 0 ? string.Format(aFormat, aArgs) : aFormat;
-            }
-            catch (FormatException)
-            {
-                lText = aFormat;
-            }
-            Report("Failure: " + lText);
+            Report("Failure: " + Logger.Logger.FormatText(aFormat, aArgs));
         }
 
         #endregion
@@ -76,14 +67,7 @@ namespace Elravo.Utils.StaticUtils
 
         private static void Report(string aText)
         {
-            try
-            {
-                ApplicationManifest.GetLogger().Error("{0}{1}{2}", aText, Environment.NewLine, Environment.StackTrace);
-            }
-            catch (Exception)
-            {
-                // reporting must never break the caller
-            }
+            ApplicationManifest.GetLogger().Error("{0}{1}{2}", aText, Environment.NewLine, Environment.StackTrace);
         }
 
         #endregion

@@ -21,7 +21,7 @@ namespace Elravo.Utils.StaticUtils
         public static string BuildDevDump(this Exception aException, string aFormat, params object[] aArgs)
         {
             var lBuilder = new StringBuilder();
-            lBuilder.AppendLine(aArgs != null && aArgs.Length > 0 ? string.Format(aFormat, aArgs) : aFormat);
+            lBuilder.AppendLine(Logger.Logger.FormatText(aFormat, aArgs));
 
             string lIndent = string.Empty;
             for (Exception e = aException; e != null; e = e.InnerException)

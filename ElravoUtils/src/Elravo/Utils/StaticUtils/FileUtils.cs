@@ -73,7 +73,7 @@ namespace Elravo.Utils.StaticUtils
         }
 
         /// <summary>
-        /// Gets the dotted version of the file with the given number of fields (1 to 4).
+        /// Gets the dotted version of the file with the given number of fields.
         /// </summary>
         /// <param name="aPath">The file.</param>
         /// <param name="aProductVersion">Whether the product version is taken instead of the file version.</param>
@@ -84,7 +84,7 @@ namespace Elravo.Utils.StaticUtils
             int[] lFields = aProductVersion
                 ? new[] { lInfo.ProductMajorPart, lInfo.ProductMinorPart, lInfo.ProductBuildPart, lInfo.ProductPrivatePart }
                 : new[] { lInfo.FileMajorPart, lInfo.FileMinorPart, lInfo.FileBuildPart, lInfo.FilePrivatePart };
-            return string.Join(".", lFields.Take(Math.Max(1, Math.Min(4, aFieldCount))));
+            return string.Join(".", lFields.Take(aFieldCount));
         }
 
         #endregion

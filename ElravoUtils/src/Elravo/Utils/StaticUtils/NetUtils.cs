@@ -21,21 +21,14 @@ namespace Elravo.Utils.StaticUtils
         /// </summary>
         public static string GetMachineName()
         {
-            try
+            IPGlobalProperties lProperties = IPGlobalProperties.GetIPGlobalProperties();
+            string lDomain = lProperties.DomainName;
+            string lHost = string.IsNullOrEmpty(lProperties.HostName) ? Environment.MachineName : lProperties.HostName;
+            if (string.IsNullOrEmpty(lDomain) || lDomain == "(none)" || lHost.EndsWith("." + lDomain, StringComparison.OrdinalIgnoreCase))
             {
-                IPGlobalProperties lProperties = IPGlobalProperties.GetIPGlobalProperties();
-                string lDomain = lProperties.DomainName;
-                string lHost = string.IsNullOrEmpty(lProperties.HostName) ? Environment.MachineName : lProperties.HostName;
-                if (string.IsNullOrEmpty(lDomain) || lDomain == "(none)" || lHost.EndsWith("." + lDomain, StringComparison.OrdinalIgnoreCase))
-                {
-                    return lHost;
-                }
-                return lHost + "." + lDomain;
+                return lHost;
             }
-            catch (Exception)
-            {
-                return Environment.MachineName;
-            }
+            return lHost + "." + lDomain;
         }
 
         /// <summary>

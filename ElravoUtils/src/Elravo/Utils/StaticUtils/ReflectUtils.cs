@@ -112,10 +112,6 @@ namespace Elravo.Utils.StaticUtils
                 {
                     lTypes = e.Types.Where(t => t != null).ToArray();
                 }
-                catch (Exception)
-                {
-                    continue;
-                }
 
                 foreach (Type lType in lTypes)
                 {

@@ -39,7 +39,7 @@ namespace Elravo.Server.Shared.Messages
     public PartitioningMode Mode
     {
       get { return (PartitioningMode)Properties[cMode, -1]; }
-      set { Properties[cMode] = (int)value + ""; }
+      set { Properties[cMode] = string.Format( "{0}", (int)value ); }
     }
 
     /// <summary>
