@@ -45,11 +45,12 @@ namespace Elravo.Server.Server
         }
 
         /// <summary>
-        /// The partitioning workflow; never null, Active while one runs.
+        /// The partitioning workflow while one runs (from StartPartitioning to EndPartitioning),
+        /// else null.
         /// </summary>
         public PartitioningContext PartitioningContext
         {
-            get { return mPartitioningContext; }
+            get { return mPartitioningContext.Active ? mPartitioningContext : null; }
         }
 
         /// <summary>

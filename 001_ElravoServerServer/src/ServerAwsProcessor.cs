@@ -65,6 +65,7 @@ namespace Elravo.Server.Server
         {
             Database = aDatabase;
             RegisterHandlers();
+            RegisterMessage(typeof(LicenseServerResponeNotificationMessage));
         }
 
         #endregion

@@ -77,7 +77,7 @@ namespace Elravo.Server.Server.RpcImplementations
 
                 // Partitioning started by this connection is cleared, so an abandoned workflow
                 // does not block other admins.
-                if (Aws.PartitioningContext.Active && Session.ConnectionId== Aws.PartitioningContext.ConnectionId)
+                if (Aws.PartitioningContext != null && Session.ConnectionId== Aws.PartitioningContext.ConnectionId)
                 {
                     Aws.PartitioningContext.Clear();
                 }

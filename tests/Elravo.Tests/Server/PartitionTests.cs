@@ -199,6 +199,10 @@ namespace Elravo.Tests.Server
 				ServerClient lCleo = OpenP(lServer, lServer.Cleo);
 				Guid lP = lServer.P.Guid;
 
+				// nothing started: no partitioning context to prepare or commit
+				ProjectServer.AssertStatus(RpcStatusCodes.DataInconsistent, Mode(lAnna, lP, PartitioningMode.CommitPartitioningAndKeepClaims));
+				ProjectServer.AssertStatus(RpcStatusCodes.DataInconsistent, Mode(lAnna, lP, PartitioningMode.PreparePartitioningMode));
+
 				lAnna.AssertOk(Mode(lAnna, lP, PartitioningMode.InitiatePartitioningMode));
 				RpcMessage lBlocked = Mode(lCleo, lP, PartitioningMode.InitiatePartitioningMode);
 				ProjectServer.AssertStatus(RpcStatusCodes.CantEnterPartitioningMode, lBlocked);
