@@ -65,7 +65,10 @@ namespace Elravo.Server.Server
         {
             Database = aDatabase;
             RegisterHandlers();
+            // the messages the server sends on its own
             RegisterMessage(typeof(LicenseServerResponeNotificationMessage));
+            RegisterMessage(typeof(ClientNotifyEventMessage));
+            RegisterMessage(typeof(PartitionStateNotificationMessage));
         }
 
         #endregion
