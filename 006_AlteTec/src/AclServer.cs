@@ -183,7 +183,7 @@ namespace AlteTec
         if ((resultMessage == null) && (message.IsQuery))
         {
           ExceptionMessage xMessage = new ExceptionMessage(message.Processor);
-          xMessage.Exception = new Exception("It was expected that the processor '{0}' provide an answer, but did not.");
+          xMessage.Exception = new Exception(string.Format("It was expected that the processor '{0}' provide an answer, but did not.", message.Processor.Name));
           resultMessage = xMessage;
         }
 

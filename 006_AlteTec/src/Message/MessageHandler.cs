@@ -112,8 +112,8 @@ namespace AlteTec.Message
         // UnregisterConnection must not run before Start.
         mCommLog.Trace("{0}: Enter wait for MsgId {1}, {2} msgs waiting for response", thisThread.ThreadIdName(), aMessage.MessageId, count);
 
-        // Blocks the calling thread until the response arrives or the timeout runs out. Abort
-        // alone does not signal the event.
+        // Blocks the calling thread until the response arrives, the timeout runs out or the
+        // request is aborted.
         waiter.Wait();
 
         lock (mThisLock)
@@ -208,7 +208,18 @@ namespace AlteTec.Message
         mTerminateRequested = false;
         mThreadDiedEvent = new ManualResetEvent( false );
 
-        mThread = new Thread(ThreadLoop) {Name = Name ?? "MsgSender", IsBackground = true};
+        mThread = new Thread(() =>
+        {
+          // Releases Stop, which is waiting on this event, also when the runtime aborts the thread.
+          try
+          {
+            ThreadLoop();
+          }
+          finally
+          {
+            mThreadDiedEvent.Set();
+          }
+        }) {Name = Name ?? "MsgSender", IsBackground = true};
         mThread.Start();
         Logger.Trace("Starting: "+mThread.Name);
       }
@@ -406,9 +417,6 @@ namespace AlteTec.Message
           Logger.DumpException( e, "Exception in MessageHandler: {0}", Name );
         }
       }
-
-      // Releases Stop, which is waiting on this event.
-      mThreadDiedEvent.Set();
     }
 
 
@@ -516,20 +524,19 @@ namespace AlteTec.Message
 
       public void Wait()
       {
-        this.TimedOut = !this.mEvent.WaitOne(this.mTimeout);
-        // If the reply arrives in time, Completed becomes true and TimedOut false, overriding any
-        // earlier Abort.
+        // Without a reply (timeout or Abort) TimedOut is set and Completed cleared.
+        this.TimedOut = !this.mEvent.WaitOne(this.mTimeout) || this.mMessage == null;
         this.Completed = !this.TimedOut;
         Done();
       }
 
       public void Abort()
       {
-        // Abort does not set the event, so a thread already in Wait stays blocked until its
-        // timeout or a reply.
+        // Setting the event releases a thread already in Wait at once.
         this.mMessage = null;
         this.TimedOut = true;
         this.Completed = false;
+        this.mEvent.Set();
       }
 
     }

@@ -47,7 +47,7 @@ namespace Elravo.Tests.AclComm
     public void AddToQml(QmlElementNode aNode) { aNode.AddNode("Echo", "Value", mText); }
   }
 
-  /// <summary>Echoes Text as content; "deny" aborts with AccessDenied. The tag Len is set either way.</summary>
+  /// <summary>Echoes Text as content; "deny" aborts with AccessDenied, "slow" answers after 2.5 s. The tag Len is set either way.</summary>
   class EchoImpl : RpcImplementation
   {
     public EchoImpl(RequestContext aContext) : base(aContext) { }
@@ -59,6 +59,10 @@ namespace Elravo.Tests.AclComm
       if (lText == "deny")
       {
         throw new AbortProcessingException(RpcStatusCodes.AccessDenied, "denied");
+      }
+      if (lText == "slow")
+      {
+        Thread.Sleep(2500);
       }
       mPayload.ContentFrags.Add(new EchoFragment { mText = lText });
       return null;
@@ -283,9 +287,34 @@ namespace Elravo.Tests.AclComm
 
         // a query the handler leaves unanswered
         Exception lUnanswered = Assert.Throws<Exception>(() => lConnection.Request(new SilentMessage(mF.mClientProc), 10000));
-        Assert.StartsWith("It was expected", lUnanswered.Message);
+        Assert.Equal("It was expected that the processor 'Test' provide an answer, but did not.", lUnanswered.Message);
         Assert.Equal(ConnectionState.Connected, lConnection.State);
       }
+    }
+
+    [Fact]
+    public void AbortRequest_ReleasesTheWaitingCallerAtOnce()
+    {
+      using (AclClientConnection lConnection = Connect())
+      {
+        IAsyncResult lPending = lConnection.BeginRequest(new EchoMessage(mF.mClientProc) { Text = "slow" }, 10000, null, null);
+        Thread.Sleep(400);
+        DateTime lAborted = DateTime.UtcNow;
+        lConnection.AbortRequest(lPending);
+        Assert.Throws<RequestTimeoutException>(() => lConnection.EndRequest(lPending));
+        Assert.True((DateTime.UtcNow - lAborted).TotalMilliseconds < 1000);
+      }
+    }
+
+    [Fact]
+    public void SenderThreadAborted_StopStillReturns()
+    {
+      MessageHandler lHandler = new MessageHandler(null);
+      lHandler.Start();
+      Thread lSender = (Thread)typeof(MessageHandler).GetField("mThread", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(lHandler);
+      lSender.Abort();
+      Assert.True(lSender.Join(5000));
+      Assert.True(System.Threading.Tasks.Task.Run(() => lHandler.Stop()).Wait(5000));
     }
 
     [Fact]

@@ -183,8 +183,10 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 			lRead.Verify(lPublic);
 		}
 
-		[Fact]
-		public void BlobSignedWithCertificateVerifiesWithTheCertificatesKey()
+		/// <summary>
+		/// TEXT, CERT and SIGN, signed with a self-signed certificate's key.
+		/// </summary>
+		private static ChunkedDataBlob ReadCertifiedBlob()
 		{
 			var lCertificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(
 				Certificate.CreateSelfSignCertificatePfx("CN=blob-test", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1), "pw"), "pw",
@@ -194,10 +196,23 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 			var lBlob = new ChunkedDataBlob();
 			lBlob.AddChunk(new DataBlobChunks.TextDataChunk { Text = "certified" });
 			lBlob.AddSignature(new RsaKeyDefinitions.EmbeddedCertificateRsaKey(lPrivate, lCertificate.RawData));
+			return new ChunkedDataBlob(lBlob.GetData());
+		}
 
-			var lRead = new ChunkedDataBlob(lBlob.GetData());
+		[Fact]
+		public void BlobSignedWithCertificateVerifiesWithTheCertificatesKey()
+		{
+			var lRead = ReadCertifiedBlob();
 			var lCertificateChunk = (DataBlobChunks.CertificateDataChunk)lRead[DataBlobChunks.sFourCcCERT];
 			lRead.Verify(lCertificateChunk.PublicKey.Asn1DerPublicKeyToRsaParameters());
+		}
+
+		[Fact]
+		public void ChunkStructureIsMatchedFromTheFirstChunkAfterTheHeader()
+		{
+			var lRead = ReadCertifiedBlob();
+			Assert.True(lRead.MatchChunkStructure(new[] { DataBlobChunks.sFourCcTEXT, DataBlobChunks.sFourCcCERT, DataBlobChunks.sFourCcSIGN }));
+			Assert.False(lRead.MatchChunkStructure(new[] { DataBlobChunks.sFourCcSTAT, DataBlobChunks.sFourCcCERT, DataBlobChunks.sFourCcSIGN }));
 		}
 
 		[Fact]

@@ -56,6 +56,26 @@ namespace Elravo.Tests.Shared
 		}
 
 		[Fact]
+		public void Properties_DateEnumAndFloat_ReadBackEqual()
+		{
+			var lDate = new DateTime(2026, 12, 13, 8, 30, 0, DateTimeKind.Utc);
+			var lDict = new AwsPropertyDictionary();
+			lDict.Add(new PropertyValue("When", lDate));
+			lDict.Add(new PropertyValue("Kind") { DataType = PropertyType.Enum, ValueInteger = 2 });
+			lDict.Add(new PropertyValue("Ratio", 2.5));
+			var lPayload = new ResponsePayload();
+			lPayload.ContentFrags.Add(lDict);
+
+			var lRead = new RpcMessage(null);
+			lRead.FromBytes(new RpcMessage(null, null, lPayload, null, false).GetBytes());
+			AwsPropertyDictionary lProps = lRead.GetProperties();
+			Assert.Equal(lDate, lProps["When"].AsDateTime());
+			Assert.Equal(PropertyType.Enum, lProps["Kind"].DataType);
+			Assert.Equal(2, lProps["Kind"].AsInt());
+			Assert.Equal(2.5, lProps["Ratio"].AsFloat());
+		}
+
+		[Fact]
 		public void PasswordHash_IsSaltedUpperMd5_OfPlainOrPrehashedPassword()
 		{
 			string lPlain = CryptoUtils.GetHashAsString(HashType.MD5, "Geheim!");

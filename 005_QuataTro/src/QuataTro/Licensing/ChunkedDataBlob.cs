@@ -174,8 +174,9 @@ namespace QuataTro.Licensing
 		//------------------------------------------------------------------------
 		public bool MatchChunkStructure(IEnumerable<FourCc> aChunkStructure)
 		{
-			int lIndex = 0;
-			if (mInternalChunks.Count < aChunkStructure.Count())
+			// the header chunk comes first and is not part of the structure
+			int lIndex = 1;
+			if (mInternalChunks.Count - 1 < aChunkStructure.Count())
 			{
 				return false;
 			}

@@ -96,10 +96,12 @@ namespace Elravo.Server.Shared
             case PropertyType.Int:
             case PropertyType.Long:
             case PropertyType.Bool:
-            case PropertyType.Date:
             case PropertyType.Enum:
               // Int, Long, Bool, Date and Enum are all held in ValueInteger as Int64.
               propertyValue.ValueInteger = Convert.ToInt64( AwsUtils.ConvertValue( valueString, propertyValue.DataType ) );
+              break;
+            case PropertyType.Date:
+              propertyValue.ValueInteger = ( (DateTime)AwsUtils.ConvertValue( valueString, propertyValue.DataType ) ).Ticks;
               break;
             case PropertyType.Float:
               propertyValue.ValueFloat = (double)AwsUtils.ConvertValue( valueString, propertyValue.DataType );
@@ -139,9 +141,13 @@ namespace Elravo.Server.Shared
             break;
           case PropertyType.Int:
           case PropertyType.Long:
-          case PropertyType.Date:
-          case PropertyType.Enum:
             currentValue = AwsUtils.CreateQmlValue( current.Name, current.DataType, current.ValueInteger );
+            break;
+          case PropertyType.Date:
+            currentValue = AwsUtils.CreateQmlValue( current.Name, current.DataType, current.AsDateTime() );
+            break;
+          case PropertyType.Enum:
+            currentValue = AwsUtils.CreateQmlValue( current.Name, current.DataType, current.AsInt() );
             break;
           case PropertyType.Float:
             currentValue = AwsUtils.CreateQmlValue( current.Name, current.DataType, current.ValueFloat );

@@ -181,6 +181,9 @@ namespace Elravo.Server.Shared
         case PropertyType.Enum:
           return string.IsNullOrEmpty( aValue ) ? 0 : Convert.ToInt32( aValue );
 
+        case PropertyType.Float:
+          return string.IsNullOrEmpty( aValue ) ? 0.0 : Convert.ToDouble( aValue );
+
         default:
           return aValue;
       }
