@@ -43,7 +43,7 @@ namespace QuataTroExample
 
             // licence file
             LicenseManifest lManifest = File.Exists(aArgs[0]) ? LicenseReader.ReadLicenseFromFile(aArgs[0]) : null;
-            Console.WriteLine("Licence file {0}: {1}", aArgs[0], lManifest != null ? "licensed to " + lManifest.Licensee.DisplayName : "refused");
+            Console.WriteLine("Licence file {0}: {1}", aArgs[0], lManifest != null ? "accepted" : "refused");
 
             // chunked data blob, signed with a key of the example's own
             RSAParameters lPrivate, lPublic;
