@@ -312,6 +312,8 @@ namespace Elravo.Tests.AclComm
       MessageHandler lHandler = new MessageHandler(null);
       lHandler.Start();
       Thread lSender = (Thread)typeof(MessageHandler).GetField("mThread", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(lHandler);
+      // Aborted once it waits inside its loop, not before its delegate has begun.
+      Assert.True(SpinWait.SpinUntil(() => (lSender.ThreadState & ThreadState.WaitSleepJoin) != 0, 5000));
       lSender.Abort();
       Assert.True(lSender.Join(5000));
       Assert.True(System.Threading.Tasks.Task.Run(() => lHandler.Stop()).Wait(5000));
