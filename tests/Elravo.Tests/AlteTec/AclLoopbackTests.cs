@@ -297,12 +297,14 @@ namespace Elravo.Tests.AclComm
     {
       using (AclClientConnection lConnection = Connect())
       {
-        IAsyncResult lPending = lConnection.BeginRequest(new EchoMessage(mF.mClientProc) { Text = "slow" }, 10000, null, null);
+        EchoMessage lSlow = new EchoMessage(mF.mClientProc) { Text = "slow" };
+        IAsyncResult lPending = lConnection.BeginRequest(lSlow, 10000, null, null);
+        // the pool thread has queued it (its id is set) and is about to wait for the reply
+        Assert.True(SpinWait.SpinUntil(() => lSlow.MessageId != 0, 5000));
         Thread.Sleep(400);
-        DateTime lAborted = DateTime.UtcNow;
         lConnection.AbortRequest(lPending);
+        // released before the handler's answer, which would end the request without an exception
         Assert.Throws<RequestTimeoutException>(() => lConnection.EndRequest(lPending));
-        Assert.True((DateTime.UtcNow - lAborted).TotalMilliseconds < 1000);
       }
     }
 
