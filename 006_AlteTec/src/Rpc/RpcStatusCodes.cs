@@ -51,6 +51,13 @@ namespace AlteTec.Rpc
 		public static readonly RpcStatusCode UsersWorking = new RpcStatusCode(307, "UsersWorking");
 
 		public static readonly RpcStatusCode NoLockPresent = new RpcStatusCode(400, "NoLockPresent");
+		/// <summary>
+		/// Partitioning: the client's partitions differ from the server's; no partitioning info
+		/// is stored yet; another session is partitioning.
+		/// </summary>
+		public static readonly RpcStatusCode NeedsFullUpdate = new RpcStatusCode(401, "NeedsFullUpdate");
+		public static readonly RpcStatusCode NeedExclusiveModeToCleanup = new RpcStatusCode(402, "NeedExclusiveModeToCleanup");
+		public static readonly RpcStatusCode CantEnterPartitioningMode = new RpcStatusCode(403, "CantEnterPartitioningMode");
 
 		public static readonly RpcStatusCode NoLicense = new RpcStatusCode(500, "NoLicense");
 		public static readonly RpcStatusCode LicenseExpired = new RpcStatusCode(501, "LicenseExpired");
@@ -66,14 +73,6 @@ namespace AlteTec.Rpc
 		public static readonly RpcStatusCode InsufficientCAL = new RpcStatusCode(603, "InsufficientCAL");
 		public static readonly RpcStatusCode NoCALAvailable = new RpcStatusCode(604, "NoCALAvailable");
 		public static readonly RpcStatusCode Underlicensed = new RpcStatusCode(605, "Underlicensed");
-
-		/// <summary>
-		/// Partitioning: the client's partitions differ from the server's; no partitioning info
-		/// is stored yet; another session is partitioning.
-		/// </summary>
-		public static readonly RpcStatusCode NeedsFullUpdate = new RpcStatusCode(401, "NeedsFullUpdate");
-		public static readonly RpcStatusCode NeedExclusiveModeToCleanup = new RpcStatusCode(402, "NeedExclusiveModeToCleanup");
-		public static readonly RpcStatusCode CantEnterPartitioningMode = new RpcStatusCode(403, "CantEnterPartitioningMode");
 
 		/// <summary>
 		/// Registers each public static field of type RpcStatusCode. Reflection gives no guaranteed

@@ -108,8 +108,8 @@ namespace Elravo.Utils.Manifests
 		{
 			ApplicationTechnicalName = aTechnicalName;
 			EntryAssembly = aEntryAssembly;
-			BasePath = EndWithSeparator(aBasePath);
-			ApplicationProfilePath = EndWithSeparator(Path.Combine(
+			BasePath = StaticUtils.FileUtils.CleanPath(aBasePath);
+			ApplicationProfilePath = StaticUtils.FileUtils.CleanPath(Path.Combine(
 				Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Elravo", aTechnicalName));
 			CustomProperties = new PropertyDictionary();
 			IsInteractive = true;
@@ -194,16 +194,7 @@ namespace Elravo.Utils.Manifests
 
 		private string MakeFolderPath(string aPath)
 		{
-			return EndWithSeparator(Path.GetFullPath(Path.Combine(BasePath, Environment.ExpandEnvironmentVariables(aPath))));
-		}
-
-		private static string EndWithSeparator(string aPath)
-		{
-			if (string.IsNullOrEmpty(aPath) || aPath[aPath.Length - 1] == Path.DirectorySeparatorChar || aPath[aPath.Length - 1] == Path.AltDirectorySeparatorChar)
-			{
-				return aPath;
-			}
-			return aPath + Path.DirectorySeparatorChar;
+			return StaticUtils.FileUtils.CleanPath(Path.Combine(BasePath, Environment.ExpandEnvironmentVariables(aPath)));
 		}
 
 		#endregion
