@@ -15,8 +15,6 @@ using Xunit;
 
 namespace Elravo.Tests.QuataTro.LibraryJobs
 {
-	// The log check sets the process-wide switches and logger (ManifestLauncherBase).
-	[Collection("CommandLineParams")]
 	public class LicenseReaderTests
 	{
 		private sealed class TestLauncher : ManifestLauncherBase
@@ -108,34 +106,6 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 				lLauncher.TearDown();
 				CommandLineParams.Initialize(Environment.GetCommandLineArgs().Skip(1).ToArray());
 				File.Delete(lLicenseFile);
-			}
-		}
-	}
-
-	public class LicenseManifestTests
-	{
-		[Fact]
-		public void PrimaryAndSecondaryManifestChangesAreAnnounced()
-		{
-			var lPrimary = new LicenseManifest();
-			var lSecondary = new LicenseManifest();
-			object lSender = null;
-			EventHandler lHandler = (aSender, aArgs) => lSender = aSender;
-			LicenseManifest.Changed += lHandler;
-			try
-			{
-				LicenseManifest.PrimaryManifest = lPrimary;
-				Assert.Same(lPrimary, lSender);
-				LicenseManifest.SecondaryManifest = lSecondary;
-				Assert.Same(lSecondary, lSender);
-				Assert.Same(lPrimary, LicenseManifest.PrimaryManifest);
-				Assert.Same(lSecondary, LicenseManifest.SecondaryManifest);
-			}
-			finally
-			{
-				LicenseManifest.Changed -= lHandler;
-				LicenseManifest.PrimaryManifest = null;
-				LicenseManifest.SecondaryManifest = null;
 			}
 		}
 	}

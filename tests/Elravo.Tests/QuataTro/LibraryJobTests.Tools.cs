@@ -50,8 +50,6 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 		}
 	}
 
-	// TypeInfoManager is not thread-safe: its tests run one at a time.
-	[Collection("TypeInfoManager")]
 	public class TypeInfoManagerTests
 	{
 		[TypeId("5b1c7e0a-3f42-4c8e-9a61-2d7f0e4b9c13")]

@@ -78,16 +78,6 @@ namespace Elravo.Tests.Server
 		}
 	}
 
-	/// <summary>
-	/// LDAPSettings.xml in ApplicationManifest.BasePath and CommandLineParams are process-wide, and
-	/// the servers other tests start read both: these tests run apart from all others.
-	/// </summary>
-	[CollectionDefinition("LdapSettings", DisableParallelization = true)]
-	public class LdapSettingsCollection
-	{
-	}
-
-	[Collection("LdapSettings")]
 	public class LdapTests : IClassFixture<SlapdFixture>, IDisposable
 	{
 		private const string cBindDn = "CN=LDAP Sync,CN=Users,DC=elravo,DC=test";

@@ -138,12 +138,7 @@ namespace Elravo.Tests.Server
 
 				RpcMessage lAnswer = lAdmin.Send(lAdmin.NewMessage<GetUserListMessage>());
 				lAdmin.AssertOk(lAnswer);
-				User[] lUsers = lAnswer.Content["Users"].SelectNodes().Cast<QmlElementNode>().Select(aNode =>
-				{
-					User lUser = new User();
-					lUser.ReadFromQml(aNode);
-					return lUser;
-				}).ToArray();
+				var lUsers = AwsUtils.GetRows<User>(lAnswer, "Users", null);
 				Assert.Equal(new[] { "anna", "ben", "cleo" }, lUsers.Select(aUser => aUser.LoginName).OrderBy(aName => aName));
 				Assert.Equal(new[] { "anna" }, lUsers.Where(aUser => aUser.IsOnline).Select(aUser => aUser.LoginName));
 

@@ -15,13 +15,6 @@ namespace Elravo.Tests.Server
 {
 	public class ServerStartTests
 	{
-		private static T ReadRow<T>(RpcMessage aAnswer) where T : Row<T>, new()
-		{
-			T lRow = new T();
-			lRow.ReadFromQml(aAnswer.Content[typeof(T).Name]);
-			return lRow;
-		}
-
 		#region The program
 
 		[Fact]
@@ -83,7 +76,7 @@ namespace Elravo.Tests.Server
 
 				RpcMessage lPlain = lClient.GetInfo();
 				lClient.AssertOk(lPlain);
-				Assert.Equal(0, ReadRow<ServerInfo>(lPlain).DbSchemaVersion);
+				Assert.Equal(0, AwsUtils.GetRow<ServerInfo>(lPlain).DbSchemaVersion);
 				AwsPropertyDictionary lProperties = lPlain.GetProperties();
 				Assert.Equal("2.2.0", lProperties[AwsGlobals.PropName_MinimumClientVersion].ValueText);
 				Assert.Equal(new Guid(lProperties[AwsGlobals.PropName_ServerGuid].ValueText), lServer.Aws.Database.GetPropertyValue(Elravo.Server.Server.ServerConsts.ServerGuidPropGuid, false).AsGuid());
@@ -91,7 +84,7 @@ namespace Elravo.Tests.Server
 				// the session's public key, as CSP blob
 				new RSACryptoServiceProvider().ImportCspBlob(Convert.FromBase64String(lProperties["PubKey"].ValueText));
 
-				Assert.Equal(Database.SchemaVersion, ReadRow<ServerInfo>(lClient.GetInfo(AwsGlobals.PropName_ClientVersion)).DbSchemaVersion);
+				Assert.Equal(Database.SchemaVersion, AwsUtils.GetRow<ServerInfo>(lClient.GetInfo(AwsGlobals.PropName_ClientVersion)).DbSchemaVersion);
 
 				AwsPropertyDictionary lExtended = lClient.GetInfo(AwsGlobals.PropName_ClientVersion, AwsGlobals.PropName_Extended).GetProperties();
 				Assert.Equal(lServer.DatabasePath, lExtended[AwsGlobals.PropName_DbPath].ValueText);
@@ -118,7 +111,7 @@ namespace Elravo.Tests.Server
 
 				RpcMessage lAnswer = lAdmin.Login(User.ServerAdminUserName, ServerFixture.AdminPassword);
 				lAdmin.AssertOk(lAnswer);
-				User lUser = ReadRow<User>(lAnswer);
+				User lUser = AwsUtils.GetRow<User>(lAnswer);
 				Assert.Equal(User.ServerAdminGuid, lUser.Guid);
 				Assert.Null(lUser.Password);
 				Assert.NotNull(lAnswer.Content[Elravo.Server.Server.ServerRpcImplementation.TagClientSettings]);

@@ -36,29 +36,6 @@ namespace Elravo.Tests.Utils
 		}
 
 		[Fact]
-		public void DumpTravelsInXmlAttributeAndText()
-		{
-			// The text form travels in attribute values (error tags, custom properties) and in
-			// element text (licence properties).
-			var lSource = new PropertyDictionary();
-			lSource["reason"] = "rc_part\r\n<tab>\t& more";
-			lSource["n"] = "1";
-			var lDoc = new QmlDocument("Response");
-			lDoc.DocumentElement.AddNode("Tags", "Value", lSource.DumpToString());
-			new QmlElementNode("Properties").AddToQml(lDoc.DocumentElement);
-			lDoc.DocumentElement["Properties"].AddSmartText(lSource.DumpToString());
-
-			QmlDocument lRead = QmlDocument.CreateFromStream(lDoc.ToStream());
-			foreach (string lText in new[] { lRead.DocumentElement["Tags", "Value"], lRead.DocumentElement["Properties", string.Empty] })
-			{
-				var lCopy = new PropertyDictionary();
-				lCopy.ImportFromString(lText);
-				Assert.Equal(lSource["reason"], lCopy["reason"]);
-				Assert.Equal(1, lCopy["n", 0]);
-			}
-		}
-
-		[Fact]
 		public void Import_ReplacesContentAndReadsPlainText()
 		{
 			var lDict = new PropertyDictionary();

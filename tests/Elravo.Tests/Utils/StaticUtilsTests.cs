@@ -7,8 +7,6 @@ using Xunit;
 
 namespace Elravo.Tests.Utils
 {
-	// CommandLineParams is process-wide: tests that set switches share this collection.
-	[Collection("CommandLineParams")]
 	public class StaticUtilsTests
 	{
 		[Fact]
