@@ -207,7 +207,7 @@ namespace Elravo.Tests.AclComm
     private AclClientConnection Connect()
     {
       AclClientConnection lConnection = mF.mClient.Connect(mF.mUrl);
-      Assert.Equal(ConnectionState.Connected, lConnection.State);
+      Assert.True(lConnection.State == ConnectionState.Connected, "not connected: " + lConnection.LastException);
       return lConnection;
     }
 
