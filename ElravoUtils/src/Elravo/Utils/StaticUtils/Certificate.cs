@@ -33,7 +33,7 @@ namespace Elravo.Utils.StaticUtils
         /// <param name="aPassword">The PFX password.</param>
         public static byte[] CreateSelfSignCertificatePfx(string aSubject, DateTime aNotBefore, DateTime aNotAfter, string aPassword)
         {
-            using (var lKey = new RSACryptoServiceProvider(cKeySize))
+            using (var lKey = CreateKey())
             {
                 var lSerial = new byte[16];
                 using (var lRandom = new RNGCryptoServiceProvider())
@@ -61,6 +61,29 @@ namespace Elravo.Utils.StaticUtils
                 lPfx.AddCertificate(new X509Certificate(lRawCertificate), lAttributes);
                 lPfx.AddPkcs8ShroudedKeyBag(lKey, lAttributes);
                 return lPfx.GetBytes();
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Makes a new RSA key. Mono pads the key's parts and the PKCS#8 writer keeps the padding, but the
+        /// runtime's PFX reader drops a key with a part that starts 0x00 before a byte below 0x80: make another.
+        /// </summary>
+        private static RSACryptoServiceProvider CreateKey()
+        {
+            while (true)
+            {
+                var lKey = new RSACryptoServiceProvider(cKeySize);
+                RSAParameters lParameters = lKey.ExportParameters(true);
+                if (!Array.Exists(new[] { lParameters.D, lParameters.DP, lParameters.DQ, lParameters.InverseQ, lParameters.P, lParameters.Q },
+                                  aPart => aPart.Length > 1 && aPart[0] == 0 && aPart[1] < 0x80))
+                {
+                    return lKey;
+                }
+                lKey.Dispose();
             }
         }
 
