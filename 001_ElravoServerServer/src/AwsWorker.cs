@@ -74,7 +74,8 @@ namespace Elravo.Server.Server
             Logger.Info("Listening on {0}", ListenerAddress);
 
             Scheduler.AddJob(new LicenseUpdaterJob(Aws));
-            Scheduler.AddJob(new LdapConnector(Aws) { Name = LdapConnector.JobName });
+            Aws.LdapConnector = new LdapConnector(Aws) { Name = LdapConnector.JobName };
+            Scheduler.AddJob(Aws.LdapConnector);
             // the SVN auth update also finds the internal SVN server GetInfo reports
             Aws.Scheduler = Scheduler;
             Aws.ScheduleSvnAuthUpdate();

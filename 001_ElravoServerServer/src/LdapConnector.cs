@@ -142,9 +142,15 @@ namespace Elravo.Server.Server
         return;
       }
       Connect();
-      LoadUsers();
-      LoadGroups();
-      Disconnect();
+      try
+      {
+        LoadUsers();
+        LoadGroups();
+      }
+      finally
+      {
+        Disconnect();
+      }
     }
 
     public void Start()
@@ -278,8 +284,9 @@ namespace Elravo.Server.Server
     [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
     public bool ValidateUser(string aAccountName, string aPassword)
     {
-      // Without the license every login check fails.
-      if (!HasLicense())
+      // Without the license every login check fails, and so does an empty password, which a
+      // directory may take as an unauthenticated bind.
+      if (!HasLicense() || string.IsNullOrEmpty(aPassword))
       {
         return false;
       }
@@ -355,6 +362,7 @@ namespace Elravo.Server.Server
       var searcher = new DirectorySearcher(mDirectory, cUserQuery);
       searcher.PropertiesToLoad.AddRange(new string[]{"distinguishedName", "cn", "sAMAccountName", "memberOf", "objectSid", "userAccountControl"});
 
+      using (searcher)
       using (var users = searcher.FindAll())
       {
         foreach (SearchResult user in users)
@@ -391,6 +399,7 @@ namespace Elravo.Server.Server
 
       var searcher = new DirectorySearcher(mDirectory, cGroupQuery);
       searcher.PropertiesToLoad.AddRange(new string[]{"distinguishedName", "cn", "member", "objectSid"});
+      using (searcher)
       using (var users = searcher.FindAll())
       {
         foreach (SearchResult group in users)

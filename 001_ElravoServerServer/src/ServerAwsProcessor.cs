@@ -56,6 +56,11 @@ namespace Elravo.Server.Server
             get { return !string.IsNullOrEmpty(InternalSvnUrl); }
         }
 
+        /// <summary>
+        /// The worker's LDAP sync job, which checks the passwords of directory accounts.
+        /// </summary>
+        public LdapConnector LdapConnector { get; set; }
+
         #endregion
 
         #region Construction

@@ -35,9 +35,8 @@ namespace Elravo.Server.Server.RpcImplementations
                 throw new AbortProcessingException(RpcStatusCodes.MandatoryParameterMissing, "wrong message or missing session");
             }
 
-            // CurrentProject is not null-checked, so calling this with no open project fails on
-            // this line.
-            if (Session.CurrentProject.Guid != lMsg.ProjectGuid)
+            // Without an open project no project matches.
+            if (Session.CurrentProject == null || Session.CurrentProject.Guid != lMsg.ProjectGuid)
             {
                 throw new AbortProcessingException( RpcStatusCodes.DataInconsistent, 
                     "wrong project");

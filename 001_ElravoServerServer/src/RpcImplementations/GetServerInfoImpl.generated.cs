@@ -28,7 +28,7 @@ namespace Elravo.Server.Server.RpcImplementations
 
       // usually server admins should get the only real information from server.
       bool lIsNotFromServerAdmin = !request.Properties.ContainsKey("CltVers");
-      bool lServerAdminInfo = request.Properties.ContainsKey("Ext");
+      bool lServerAdminInfo = request.Properties.ContainsKey("Ext") && Session.IsAuthenticated && Session.User.IsServerAdmin();
       if (!Aws.Database.IsOpen)
       {
         throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.ServerDbUnavailable);

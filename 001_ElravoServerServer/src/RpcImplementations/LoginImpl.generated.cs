@@ -83,6 +83,10 @@ namespace Elravo.Server.Server.RpcImplementations
         {
             lActualPassword = Encoding.UTF8.GetString(Elravo.Utils.StaticUtils.CryptoUtils.RsaDecrypt(lEncryptedPw, Session.SessionPrivateKey));
         }
+        if (!Aws.LdapConnector.ValidateUser(user.LoginName, lActualPassword))
+        {
+            throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.InvalidPassword);
+        }
         user = user.Clone() as User; // different objects for 2 different sessions!
       }
       else

@@ -134,6 +134,11 @@ namespace Elravo.Server.Server.RpcImplementations
             }
 
             AwsPartitionInfo lOldPartitioning = Aws.GetPartitioningInfo( aMessage.ProjectId );
+            // with no stored partitioning the client's one cannot match it
+            if (lOldPartitioning == null)
+            {
+                throw new AbortProcessingException( RpcStatusCodes.NeedsFullUpdate );
+            }
 
             // check if the local partitioning differs from the one we have
             List<Guid> lAdditionalPartitions;

@@ -181,6 +181,8 @@ namespace Elravo.Tests.Server
 				// a project without stored info is first cleaned up in exclusive mode
 				Project lR = lServer.AddProject("R");
 				lServer.AddRight(lServer.Anna, lR, RightLevel.Admin);
+				lAnna.AssertOk(lServer.Open(lAnna, lR));
+				ProjectServer.AssertStatus(RpcStatusCodes.NeedsFullUpdate, Mode(lAnna, lR.Guid, PartitioningMode.CheckRefreshAllowed, PartData(sC)));
 				lAnna.AssertOk(lServer.Open(lAnna, lR, true));
 				ProjectServer.AssertStatus(RpcStatusCodes.NeedExclusiveModeToCleanup, Mode(lAnna, lR.Guid, PartitioningMode.InitiatePartitioningMode));
 				lAnna.AssertOk(Mode(lAnna, lR.Guid, PartitioningMode.NotifyAboutPartition, PartData(sC)));

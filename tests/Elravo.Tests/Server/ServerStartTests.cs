@@ -68,7 +68,7 @@ namespace Elravo.Tests.Server
 		#region GetInfo
 
 		[Fact]
-		public void GetInfoAnswersWithoutLoginPlainWithVersionAndExtended()
+		public void GetInfoAnswersWithoutLoginPlainWithVersionAndExtendedToTheServerAdmin()
 		{
 			using (ServerFixture lServer = new ServerFixture())
 			{
@@ -86,7 +86,9 @@ namespace Elravo.Tests.Server
 
 				Assert.Equal(Database.SchemaVersion, AwsUtils.GetRow<ServerInfo>(lClient.GetInfo(AwsGlobals.PropName_ClientVersion)).DbSchemaVersion);
 
-				AwsPropertyDictionary lExtended = lClient.GetInfo(AwsGlobals.PropName_ClientVersion, AwsGlobals.PropName_Extended).GetProperties();
+				// the extended information is the server admin's only
+				Assert.False(lClient.GetInfo(AwsGlobals.PropName_ClientVersion, AwsGlobals.PropName_Extended).GetProperties().ContainsKey(AwsGlobals.PropName_DbPath));
+				AwsPropertyDictionary lExtended = lServer.ConnectAsAdmin().GetInfo(AwsGlobals.PropName_ClientVersion, AwsGlobals.PropName_Extended).GetProperties();
 				Assert.Equal(lServer.DatabasePath, lExtended[AwsGlobals.PropName_DbPath].ValueText);
 				Assert.Equal(new FileInfo(lServer.DatabasePath).Length, lExtended[AwsGlobals.PropName_DbSize].ValueInteger);
 				Assert.Equal(1, lExtended[AwsGlobals.PropName_TotalUserCount].ValueInteger);
@@ -140,6 +142,10 @@ namespace Elravo.Tests.Server
 				lServer.SetLicense();
 				ProjectServer.AssertStatus(RpcStatusCodes.UserNotFound, lClient.Login("nobody", "secret"));
 				ProjectServer.AssertStatus(RpcStatusCodes.NoCAL, lClient.Login("anna", "secret"));
+				// a directory account's password is checked by the directory, which without the
+				// LDAP connector refuses every one
+				lServer.Aws.Database.InsertRow(new User { LoginName = "dora", DisplayName = "dora", AccountType = AccountType.DirectoryService });
+				ProjectServer.AssertStatus(RpcStatusCodes.InvalidPassword, lClient.Login("dora", "secret"));
 			}
 		}
 

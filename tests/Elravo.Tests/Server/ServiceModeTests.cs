@@ -11,6 +11,7 @@ using AlteTec.Message;
 using Elravo.Server;
 using Elravo.Server.Server.Database;
 using Elravo.Server.Shared;
+using Elravo.Server.Shared.Rows;
 using Xunit;
 
 namespace Elravo.Tests.Server
@@ -71,6 +72,7 @@ namespace Elravo.Tests.Server
 			{
 				using (ServerClient lClient = lService.Connect(mPort))
 				{
+					lClient.AssertOk(lClient.Login(User.ServerAdminUserName, ServerFixture.AdminPassword));
 					RpcMessage lInfo = lClient.GetInfo(AwsGlobals.PropName_Extended);
 					lClient.AssertOk(lInfo);
 					Assert.Equal(lProfile + Database.FileName, lInfo.GetProperties()[AwsGlobals.PropName_DbPath].ValueText);
