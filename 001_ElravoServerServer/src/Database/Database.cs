@@ -69,6 +69,7 @@ namespace Elravo.Server.Server.Database
 
         /// <summary>
         /// Opens the database file, creating it with its tables and seed rows when it is missing.
+        /// An existing file gets the columns it lacks.
         /// </summary>
         public void Open(string aPath)
         {
@@ -81,6 +82,10 @@ namespace Elravo.Server.Server.Database
                 if (lCreate)
                 {
                     CreateSchema();
+                }
+                else
+                {
+                    AddMissingColumns();
                 }
             }
         }
@@ -154,12 +159,31 @@ namespace Elravo.Server.Server.Database
             }
         }
 
+        /// <summary>
+        /// A database made before a row class mapped one of its properties gets that column.
+        /// </summary>
+        private void AddMissingColumns()
+        {
+            foreach (Type lRowType in sRowTypes)
+            {
+                foreach (PropertyInfoEx lProperty in GetStoredProperties(lRowType))
+                {
+                    if (Convert.ToInt64(ExecuteScalar("SELECT COUNT(*) FROM pragma_table_info(@p0) WHERE name = @p1", GetTableName(lRowType), lProperty.Name)) == 0)
+                    {
+                        ExecuteNonQuery(string.Format("ALTER TABLE {0} ADD COLUMN {1} {2}", GetTableName(lRowType), lProperty.Name, GetColumnType(lProperty.DbType)));
+                    }
+                }
+            }
+        }
+
         private static string GetColumnType(DbType aDbType)
         {
             switch (aDbType)
             {
                 case DbType.Int64:
                     return "INTEGER";
+                case DbType.Double:
+                    return "REAL";
                 case DbType.Boolean:
                     return "BOOLEAN";
                 case DbType.Binary:
@@ -477,6 +501,8 @@ namespace Elravo.Server.Server.Database
                     return Enum.ToObject(lType, Convert.ToInt64(aValue));
                 case PropertyType.Blob:
                     return aValue as byte[];
+                case PropertyType.Float:
+                    return Convert.ToDouble(aValue);
                 default:
                     return Convert.ToString(aValue);
             }

@@ -33,6 +33,7 @@ namespace Elravo.Tests.Shared
 				case PropertyType.Date: return new DateTime(2021, 3, 4, 5, 6, 7, DateTimeKind.Utc);
 				case PropertyType.Guid: return Guid.NewGuid();
 				case PropertyType.Blob: return new byte[] { 0, 1, 254, 255 };
+				case PropertyType.Float: return 2.5;
 				default: return Enum.GetValues(aProp.PropertyInfo.PropertyType).Cast<object>().Last();
 			}
 		}
@@ -78,6 +79,16 @@ namespace Elravo.Tests.Shared
 			{
 				Assert.NotSame(lProp.PropertyInfo.GetValue(lRow, null), lProp.PropertyInfo.GetValue(lClone, null));
 			}
+		}
+
+		[Fact]
+		public void PropertyValue_KeepsItsFloatInQmlAndClone()
+		{
+			var lValue = new PropertyValue("Ratio", 2.5);
+			var lRead = new PropertyValue();
+			lRead.ReadFromQml(WriteAndParse(lValue));
+			Assert.Equal(2.5, lRead.AsFloat());
+			Assert.Equal(2.5, ((PropertyValue)lValue.Clone()).AsFloat());
 		}
 
 		[Fact]

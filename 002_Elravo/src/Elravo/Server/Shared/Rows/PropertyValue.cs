@@ -173,7 +173,7 @@ namespace Elravo.Server.Shared.Rows
       DataType = PropertyType.Date;
       ValueText = null;
       ValueBlob = null;
-      ValueInteger = aValue.Ticks;
+      ValueInteger = ( aValue.Kind == DateTimeKind.Local ? aValue.ToUniversalTime() : aValue ).Ticks;
       ValueFloat = 0.0d;
     }
 

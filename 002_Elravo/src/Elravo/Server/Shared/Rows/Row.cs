@@ -61,9 +61,9 @@ namespace Elravo.Server.Shared.Rows
     #region Match class properties to database values
 
     /// <summary>
-    /// Maps string, Guid, int, long, bool, DateTime, byte[] and enum properties to column types; a
-    /// property of any other type gets no entry and is neither serialized nor cloned. Int, Date and
-    /// Enum are all stored as Int64.
+    /// Maps string, Guid, int, long, bool, DateTime, byte[], enum and double properties to column
+    /// types; a property of any other type gets no entry and is neither serialized nor cloned. Int,
+    /// Date and Enum are all stored as Int64.
     /// </summary>
     private static void CreatePropertyInfo()
     {
@@ -106,6 +106,10 @@ namespace Elravo.Server.Shared.Rows
         else if (propertyInfo.PropertyType.IsEnum)
         {
           propertyInfoEx = new PropertyInfoEx( propertyInfo, PropertyType.Enum, System.Data.DbType.Int64 );
+        }
+        else if (propertyInfo.PropertyType == typeof( double ))
+        {
+          propertyInfoEx = new PropertyInfoEx( propertyInfo, PropertyType.Float, System.Data.DbType.Double );
         }
 
         if (propertyInfoEx != null)
