@@ -84,11 +84,11 @@ namespace AlteTec
           do
           {
             line = EndPoint.ReadLine();
-            if (line != String.Empty)
+            if (!String.IsNullOrEmpty(line))
             {
               temp.Add(line);
             }
-          } while (line != String.Empty);
+          } while (!String.IsNullOrEmpty(line));
 
           EndPoint.DetachReader();
 

@@ -497,7 +497,8 @@ namespace AlteTec
         /// <returns>Line that was buffered</returns>
         protected string ReadCommand(long aTimeout)
         {
-            // The reader stays attached for the whole wait and is detached on both exit paths.
+            // The reader stays attached for the whole wait and is detached on every exit path, a
+            // failed read included.
             this.EndPoint.AttachReader();
             // Seconds are converted to ticks, so 5 becomes 50,000,000 ticks.
             aTimeout *= TimeSpan.TicksPerSecond;
@@ -506,7 +507,15 @@ namespace AlteTec
             string lTmp;
             do
             {
-                lTmp = this.EndPoint.ReadLine();
+                try
+                {
+                    lTmp = this.EndPoint.ReadLine();
+                }
+                catch
+                {
+                    this.EndPoint.DetachReader();
+                    throw;
+                }
                 if (lTmp != null)
                 {
                     this.EndPoint.DetachReader();

@@ -41,7 +41,10 @@ namespace AlteTec
 		{
 			// Registers first, so a duplicate name throws ArgumentException and a null name throws
 			// ArgumentNullException before anything is built.
-			sManagers.Add( aName, this );
+			lock (sManagers)
+			{
+				sManagers.Add( aName, this );
+			}
 			Name = aName;
 			mProcessors = new Dictionary<string, ProcessorBase>();
 			mProcessorIdMap = new Dictionary<UInt64, ProcessorBase>();
@@ -64,9 +67,14 @@ namespace AlteTec
 		/// </summary>
 		private void Dispose(Boolean aDisposing)
 		{
-			if (Name != null)
+			lock (sManagers)
 			{
-				sManagers.Remove(Name);
+				// only its own entry: a later manager may have taken the name since
+				AclManager lRegistered;
+				if (Name != null && sManagers.TryGetValue(Name, out lRegistered) && lRegistered == this)
+				{
+					sManagers.Remove(Name);
+				}
 			}
 			try
 			{

@@ -59,7 +59,7 @@ namespace AlteTec
     /// <summary>
     /// Registers an accepted endpoint, then starts its communication outside the lock so a slow
     /// start does not block other callers. If anything throws, the entry is removed again and the
-    /// link dropped; the exception is not passed on.
+    /// link dropped; the exception is logged, not passed on.
     /// </summary>
     public void OnClientConnected(AclEndpointBase aConnection)
     {
@@ -80,8 +80,9 @@ namespace AlteTec
         // back.
         connection.StartCommunication(info);
       }
-      catch (Exception)
+      catch (Exception e)
       {
+        Logger.DumpException(e, "Failed to start a client connection");
         lock (mThisLock)
         {
           if (info != null)

@@ -20,6 +20,7 @@ namespace AlteTec
 		}
 
 		protected ProcessingException(SerializationInfo aInfo, StreamingContext aContext)
+			: base(aInfo, aContext)
 		{
 		}
 	}

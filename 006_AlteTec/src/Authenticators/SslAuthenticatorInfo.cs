@@ -17,10 +17,10 @@ namespace AlteTec.Authenticators
         public override IAuthenticator CreateAuthenticator(AuthenticationSchemaInfo aSchema)
         {
             SslAuthenticator authenticator = new SslAuthenticator();
-            authenticator.Protocol = SslProtocols.Default;
+            authenticator.Protocol = SslProtocols.Tls12;
             if (aSchema.Name == "TLS")
             {
-                authenticator.Protocol = SslProtocols.Tls;
+                authenticator.Protocol = SslProtocols.Tls12;
             }
 
             return authenticator;

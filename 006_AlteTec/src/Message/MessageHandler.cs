@@ -48,7 +48,7 @@ namespace AlteTec.Message
     private int mMessageId;
     private readonly MessageQueue mMessageQueue = new MessageQueue() { Logger = new Logger.DummyLogger() };
 
-    private Logger.Logger mCommLog;
+    private Logger.Logger mCommLog = new Logger.DummyLogger();
 
     public event ConnectionUnregisteredHandler ConnectionUnregistered;
 
@@ -97,19 +97,18 @@ namespace AlteTec.Message
       {
         Thread thisThread = Thread.CurrentThread;
 
-        // The message is queued before the waiter is registered, so a very fast reply may find no
-        // waiter and be dropped, and the request then times out.
-        this.mMessageQueue.EnqueueMessage(aInfo, aMessage, Interlocked.Increment(ref mMessageId));
-
+        // The waiter is registered before the message is queued, so even a very fast reply finds
+        // it.
+        int messageId = Interlocked.Increment(ref mMessageId);
         var waiter = new ResponseWaiter(aTimeout) { Query = aMessage };
         int count;
         lock( mThisLock )
         {
-          this.mWaitingForResponse[aMessage.MessageId] = waiter;
+          this.mWaitingForResponse[messageId] = waiter;
           count = this.mWaitingForResponse.Count;
         }
-        // mCommLog is created only in Start, so Request, RegisterConnection and
-        // UnregisterConnection must not run before Start.
+        this.mMessageQueue.EnqueueMessage(aInfo, aMessage, messageId);
+        // Until Start the comm logger is a dummy logger.
         mCommLog.Trace("{0}: Enter wait for MsgId {1}, {2} msgs waiting for response", thisThread.ThreadIdName(), aMessage.MessageId, count);
 
         // Blocks the calling thread until the response arrives, the timeout runs out or the
@@ -225,7 +224,8 @@ namespace AlteTec.Message
       }
 
       // The comm logger is rebuilt on every call to Start, even when the thread is already
-      // running.
+      // running; the one before is disposed.
+      mCommLog.Dispose();
       var man = ApplicationManifest.Instance;
       if (CommandLineParams.HasSwitch("commlog"))
       {
@@ -373,11 +373,8 @@ namespace AlteTec.Message
 
               if (msgInfo.MessageId != last_sent_msgid)
               {
-                if (msgInfo.MessageId == 1)
-                {
-                  last_sent_msgid = msgInfo.MessageId;
-                  mCommLog.Trace("{0}: Starting to send messageId: {1}", threadId, last_sent_msgid);
-                }
+                last_sent_msgid = msgInfo.MessageId;
+                mCommLog.Trace("{0}: Starting to send messageId: {1}", threadId, last_sent_msgid);
               }
               // The message is popped once its last packet is taken, before that packet is
               // written.
@@ -460,10 +457,12 @@ namespace AlteTec.Message
     public void AbortRequest(int aMessageId)
     {
       ResponseWaiter waiter;
-      // Reads the dictionary without the lock, unlike every other place that touches it.
-      if (this.mWaitingForResponse.TryGetValue(aMessageId, out waiter))
+      lock (mThisLock)
       {
-        waiter.Abort();
+        if (this.mWaitingForResponse.TryGetValue(aMessageId, out waiter))
+        {
+          waiter.Abort();
+        }
       }
     }
 

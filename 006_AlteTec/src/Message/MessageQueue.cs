@@ -20,7 +20,13 @@ namespace AlteTec.Message
 
         public int Length
         {
-            get { return mUrgentMessages.Count + mNormalMessages.Count + mBackgroundMessages.Count; }
+            get
+            {
+                lock (mThisLock)
+                {
+                    return mUrgentMessages.Count + mNormalMessages.Count + mBackgroundMessages.Count;
+                }
+            }
         }
 
         public Logger Logger

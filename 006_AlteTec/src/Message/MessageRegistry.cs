@@ -71,7 +71,7 @@ namespace AlteTec.Message
       ConstructorInfo cinfo;
 
       MessageBase result = null;
-      if (mIdToConstructorMap.TryGetValue(aId, out cinfo))
+      if (mIdToConstructorMap.TryGetValue(aId, out cinfo) && cinfo != null)
       {
         result = cinfo.Invoke(new Object[] { mProcessor }) as MessageBase;
       }

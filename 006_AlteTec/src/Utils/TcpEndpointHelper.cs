@@ -31,10 +31,10 @@ namespace AlteTec.Utils
 
             // Get port
             int lPort;
-            // The first ':' separates the host from the port. Any text after it must parse as an
-            // int, or the default port is used.
+            // The last ':' separates the host from the port, so an IPv6 host keeps its colons. Any
+            // text after it must parse as a port number, or the default port is used.
             string lHost;
-            int lPortSeperator = aEndpoint.HostPart.IndexOf(":");
+            int lPortSeperator = aEndpoint.HostPart.LastIndexOf(":");
             if (lPortSeperator < 0)
             {
                 // No port
@@ -47,7 +47,7 @@ namespace AlteTec.Utils
                 lHost = aEndpoint.HostPart.Substring(0, lPortSeperator);
                 // A port that does not parse falls back to the default rather than failing, so
                 // "srv:abc" gives port 16707.
-                if (!int.TryParse(aEndpoint.HostPart.Substring(lPortSeperator + 1), out lPort))
+                if (!int.TryParse(aEndpoint.HostPart.Substring(lPortSeperator + 1), out lPort) || lPort < IPEndPoint.MinPort || lPort > IPEndPoint.MaxPort)
                 {
                     lPort = _DEF_TCP_PORT;
                 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using AlteTec;
@@ -13,6 +14,7 @@ using AlteTec.Message;
 using AlteTec.Processors;
 using AlteTec.Rpc;
 using AlteTec.Transporter.Tcp;
+using AlteTec.Utils;
 using Elravo.Utils.Manifests;
 using Elravo.Utils.Qml;
 using Elravo.Utils.StaticUtils;
@@ -218,6 +220,7 @@ namespace Elravo.Tests.AclComm
       {
         SslStream lStream = Assert.IsType<SslStream>(lConnection.DataStream);
         Assert.True(lStream.IsEncrypted);
+        Assert.Equal(SslProtocols.Tls12, lStream.SslProtocol);
         Assert.Equal(mF.mPfxThumbprint, new X509Certificate2(lStream.RemoteCertificate).Thumbprint);
         // the salt of the welcome is the one the server handed its processor
         Assert.EndsWith("@" + mF.mDomain, lConnection.Salt);
@@ -244,6 +247,36 @@ namespace Elravo.Tests.AclComm
         Assert.True(lClosed.WaitOne(10000));
         Assert.Equal(ConnectionState.Closed, lConnection.State);
       }
+    }
+
+    [Fact]
+    public void Connect_ToAServerThatClosesAfterItsWelcome_FailsWithoutHanging()
+    {
+      TcpListener lListener = new TcpListener(IPAddress.Loopback, 0);
+      lListener.Start();
+      try
+      {
+        System.Threading.Tasks.Task.Run(() =>
+        {
+          using (Socket lSocket = lListener.AcceptSocket())
+          {
+            lSocket.Send(System.Text.Encoding.UTF8.GetBytes(Consts.WelcomePrefix + "1\r\n"));
+          }
+        });
+        var lConnect = System.Threading.Tasks.Task.Run(() => mF.mClient.Connect("tcp://127.0.0.1:" + ((IPEndPoint)lListener.LocalEndpoint).Port));
+        Assert.True(lConnect.Wait(10000), "Connect hangs");
+        Assert.NotEqual(ConnectionState.Connected, lConnect.Result.State);
+      }
+      finally
+      {
+        lListener.Stop();
+      }
+    }
+
+    [Fact]
+    public void Parse_KeepsTheColonsOfAnIPv6Host()
+    {
+      Assert.Equal(new IPEndPoint(IPAddress.IPv6Any, 16708), TcpEndpointHelper.Parse(new EndpointDescription("tcp://::0:16708")));
     }
 
     [Fact]
@@ -306,6 +339,12 @@ namespace Elravo.Tests.AclComm
         // released before the handler's answer, which would end the request without an exception
         Assert.Throws<RequestTimeoutException>(() => lConnection.EndRequest(lPending));
       }
+    }
+
+    [Fact]
+    public void MessageHandler_DisposedWithoutStart_Returns()
+    {
+      new MessageHandler(null).Dispose();
     }
 
     [Fact]

@@ -102,6 +102,10 @@ namespace AlteTec.Transporter.Tcp
             {
                 this.Logger.Debug("S: Connection aborted (IOEx)");
             }
+            catch (SocketException)
+            {
+                this.Logger.Debug("S: Connection aborted (SocketEx)");
+            }
             
             // End accepting connections :)
             if (this.mShutdownInitiated && lSocket == null)
