@@ -232,7 +232,7 @@ namespace Elravo.Reporting.XmlContentExport
 			{
 				// A second key while one is still open is logged and rejected. The first key stays
 				// active and its value is still expected.
-				Logger.Error( "Trying to create an attribute \"{0}\"while the attribute \"{1}\"has not yet been closed.", aKey, mPendingAttributes);
+				Logger.Error( "Trying to create an attribute \"{0}\"while the attribute \"{1}\"has not yet been closed.", aKey, mActiveAttribute);
 				return false;
 			}
 
@@ -880,14 +880,15 @@ namespace Elravo.Reporting.XmlContentExport
                 return;
             }
 
-            int elementCount = aCollection.Count;
+            int elementCount = aCollection.Cast<object>().Count(aCountFunction);
             if (elementCount == 0)
             {
+                WriteEmptyContainter(aName);
                 return;
             }
 
-            // Count is the full collection size, not a predicate result, so every element is
-            // handed to aWriteFunction and counted. The count predicate is not used on this path.
+            // Count is the number of elements the count predicate accepts; every element is still
+            // handed to aWriteFunction.
             Begin(aName);
             SetKey("Count");
             SetValue(elementCount);

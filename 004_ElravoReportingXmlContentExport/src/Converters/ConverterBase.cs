@@ -396,7 +396,7 @@ namespace Elravo.Reporting.XmlContentExport.Converters
 		/// </summary>
 		private void WritePins(ExportContext aContext, ConnectableModel aModel)
 		{
-			// Null pin lists count as zero here, but the loops below iterate both lists directly.
+			// Null pin lists count as zero here and are skipped below.
 			int pinCount = (aModel.InputPins == null ? 0 : aModel.InputPins.Count) + (aModel.OutputPins == null ? 0 : aModel.OutputPins.Count);
 			if (pinCount == 0)
 				return;
@@ -405,12 +405,12 @@ namespace Elravo.Reporting.XmlContentExport.Converters
 			aContext.SetKey("Count");
 			aContext.SetValue(pinCount);
 
-			foreach (Pin pin in aModel.InputPins)
+			foreach (Pin pin in aModel.InputPins ?? Enumerable.Empty<Pin>())
 			{
 				WritePin(aContext, pin, "Input");
 			}
 
-			foreach (Pin pin in aModel.OutputPins)
+			foreach (Pin pin in aModel.OutputPins ?? Enumerable.Empty<Pin>())
 			{
 				WritePin(aContext, pin, "Output");
 			}

@@ -29,8 +29,7 @@ namespace Elravo.Reporting.XmlContentExport.Converters
     public class TraitConverter : ConverterBase
     {
         /// <summary>
-        /// Set only for text traits in ConvertBegin and never reset, so a value left by an earlier
-        /// text trait stays in effect for later non-text traits handled by this instance.
+        /// Set in ConvertBegin for each trait: the text trait's own flag, false for other traits.
         /// </summary>
         private bool mIsLocalizable = false;
         protected TraitOverride CurrentTraitOverride { get; private set; }
@@ -98,9 +97,8 @@ namespace Elravo.Reporting.XmlContentExport.Converters
                 }
                 else if ((aValue is Double) || (aValue is Int32))
                 {
-                    // On enumerations -1 is skipped as a number. The cast to int throws
-                    // InvalidCastException when a boxed Double reaches it on an enumeration trait.
-                    if (!CurrentTraitOverride.IsEnumeration() || (int)(aValue) != -1)
+                    // On enumerations -1 is skipped as a number, held as an Int32 or a Double.
+                    if (!CurrentTraitOverride.IsEnumeration() || System.Convert.ToDouble(aValue) != -1)
                         aContext.WriteNumber(propName, RemapNumber(aMetaData, aValue));
                 }
                 else if (aValue is String)
@@ -365,6 +363,7 @@ namespace Elravo.Reporting.XmlContentExport.Converters
             // Traits whose origin value matches no known kind still open an element under this
             // name.
             string templateType = "UnknownPropertyDefinition";
+            mIsLocalizable = false;
             var tv = TraitManager.Instance.GetOriginTraitValue(aBTT);
             if (tv is BooleanTraitValue)
             {

@@ -81,9 +81,13 @@ namespace Elravo.Tests.XmlExport
 			return lWorker.Execute();
 		}
 
-		private XDocument Export()
+		private XDocument Export(Action aChange = null)
 		{
 			BuildProject();
+			if (aChange != null)
+			{
+				aChange();
+			}
 			var lStream = new MemoryStream();
 			Assert.True(Run(new XmlReportSettingsModel { ExportStream = lStream }));
 			return WithNamespaces(XDocument.Parse(System.Text.Encoding.UTF8.GetString(lStream.ToArray()).TrimStart('\uFEFF')));
@@ -230,6 +234,23 @@ namespace Elravo.Tests.XmlExport
 			// both entities point at the one definition of the template's feature
 			var lFeatureRefs = lDoc.Descendants(sNs + "Feature").Select(aE => (string)aE.Attribute("GuidRef")).ToList();
 			Assert.Equal(new[] { mCharacterStats.Id.ToString(), mCharacterStats.Id.ToString() }, lFeatureRefs);
+		}
+
+		[Fact]
+		public void EnumerationNumbersAndCountsOfAcceptedReferences()
+		{
+			TraitOverride lMood = null;
+			XDocument lDoc = Export(() =>
+			{
+				// a number the host holds as a double, and a reference whose model is gone
+				lMood = mStats.Traits.Single(aT => aT.TechnicalName == "Mood");
+				lMood.SetProperty("Value", 1.0);
+				var lGone = new Entity();
+				mAlice.Attach(lGone);
+				ModelRepository.Instance.Remove(lGone);
+			});
+			Assert.Equal("1", (string)ById(lDoc, lMood.Id).Element(sNs + "DefaultValue"));
+			Assert.Equal("1", (string)ById(lDoc, mAlice.Id).Element(sNs + "References").Attribute("Count"));
 		}
 
 		[Fact]
