@@ -82,6 +82,8 @@ namespace Elravo.Tests.QuataTro.LibraryJobs
 			Assert.Equal("0:mscorlib:System.Collections.Generic::List`1[0:mscorlib:System::Int32,0]", lList.Identifier);
 			Assert.True(TypeInfoManager.IsGeneric(lList.Index));
 			Assert.Equal(typeof(int), TypeInfoManager.GetGenericArguments(lList.Index).Single().DotNetType);
+			// an argument that is generic itself
+			Assert.Equal(typeof(List<int>), TypeInfoManager.GetGenericArguments(TypeInfoManager.GetTypeInfo(typeof(List<List<int>>)).Index).Single().DotNetType);
 			Assert.Equal(typeof(List<int>), new TypeInfo(lList.Identifier).DotNetType);
 		}
 

@@ -226,13 +226,15 @@ namespace QuataTro.StaticUtils
                         // the final character, so the closing ']' must end the class part.
                         var genericTypes = identifier.Substring(openBracketPos + 1, identifier.Length - openBracketPos - 2);
                         // Only splits on ",0", so this decodes the arguments of a top-level
-                        // identifier; each piece is a full identifier handed back to GetTypeInfo.
+                        // identifier. Each piece is encoded at level 1, so it is resolved at that
+                        // level; one that does not resolve is handed back to GetTypeInfo as it is.
                         var components = genericTypes.Split(new String[] { String.Format("{0}{1}", cArgsSeparator, 0) }, StringSplitOptions.None);
                         foreach (var component in components)
                         {
                             if (component.Length > 0)
                             {
-                                result.Add(GetTypeInfo(component));
+                                var argumentType = ParseIdentifier(component, 1);
+                                result.Add(argumentType != null ? GetTypeInfo(argumentType) : GetTypeInfo(component));
                             }
                         }
                     }
