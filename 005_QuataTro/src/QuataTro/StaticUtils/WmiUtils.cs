@@ -55,11 +55,12 @@ namespace QuataTro.StaticUtils
         {
             try
             {
-                ManagementObjectSearcher searcher = new
+                using (ManagementObjectSearcher searcher = new
                     ManagementObjectSearcher("root\\WMI",
-                    "SELECT * FROM WmiMonitorID");
-
-                foreach (ManagementObject queryObj in searcher.Get())
+                    "SELECT * FROM WmiMonitorID"))
+                using (ManagementObjectCollection lResults = searcher.Get())
+                foreach (ManagementObject queryObj in lResults)
+                using (queryObj)
                 {
                     Console.WriteLine("-----------------------------------");
                     Console.WriteLine("WmiMonitorID instance");
