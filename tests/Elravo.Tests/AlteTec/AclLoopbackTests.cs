@@ -300,6 +300,32 @@ namespace Elravo.Tests.AclComm
     }
 
     [Fact]
+    public void Request_WhileTheLinkIsProbed_KeepsTheConnection()
+    {
+      using (AclClientConnection lConnection = Connect())
+      {
+        // the ping check probes the link on the sender thread while the reader thread reads
+        bool lDone = false;
+        Thread lProbe = new Thread(() => { while (!lDone) lConnection.IsConnected(); });
+        lProbe.Start();
+        try
+        {
+          for (int i = 0; i < 50; i++)
+          {
+            RpcMessage lOk = Assert.IsType<RpcMessage>(lConnection.Request(new EchoMessage(mF.mClientProc) { Text = "x" + i }, 10000));
+            Assert.Same(RpcStatusCodes.NoError, lOk.StatusCode);
+          }
+        }
+        finally
+        {
+          lDone = true;
+          lProbe.Join();
+        }
+        Assert.Equal(ConnectionState.Connected, lConnection.State);
+      }
+    }
+
+    [Fact]
     public void KeepAlive_IsAnsweredByServer()
     {
       using (AclClientConnection lConnection = Connect())

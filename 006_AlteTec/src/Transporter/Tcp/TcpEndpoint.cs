@@ -70,14 +70,15 @@ namespace AlteTec.Transporter.Tcp
 
     public override bool IsConnected()
     {
-      // A zero-byte non-blocking send probes the link without putting data on the wire.
+      // A zero-byte send probes the link without putting data on the wire. It returns at once in
+      // blocking mode too, and the socket is not switched to non-blocking: the reader thread may
+      // start a read at any moment, which would then fail with would-block and drop the link.
       bool blockOldState = mSocket.Blocking;
       bool connected;
       try
       {
         byte[] tmp = new byte[1];
 
-        mSocket.Blocking = false;
         mSocket.Send(tmp, 0, SocketFlags.None);
         return true;
       }
