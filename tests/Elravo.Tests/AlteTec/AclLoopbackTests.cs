@@ -310,9 +310,9 @@ namespace Elravo.Tests.AclComm
         lProbe.Start();
         try
         {
-          for (int i = 0; i < 50; i++)
+          for (int lI = 0; lI < 50; lI++)
           {
-            RpcMessage lOk = Assert.IsType<RpcMessage>(lConnection.Request(new EchoMessage(mF.mClientProc) { Text = "x" + i }, 10000));
+            RpcMessage lOk = Assert.IsType<RpcMessage>(lConnection.Request(new EchoMessage(mF.mClientProc) { Text = "x" + lI }, 10000));
             Assert.Same(RpcStatusCodes.NoError, lOk.StatusCode);
           }
         }
