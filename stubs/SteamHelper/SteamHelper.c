@@ -1,6 +1,6 @@
 /*
  * Stand-in for Steam's native helper library "SteamHelper.dll" (the NvSteam_* C interface that
- * 005's SteamWrapper imports). Steam is an outside store service that is not rebuilt here: this
+ * QuataTro's SteamWrapper imports). Steam is an outside store service that is not rebuilt here: this
  * library answers as a store where nothing is bought. Ownership, DLCs, the user and the licence
  * key are only set through the NvSteamStub_* calls, which only a test makes.
  * Built as libSteamHelper.so, the name Mono probes for "SteamHelper.dll".

@@ -1,4 +1,4 @@
-// Stand-in for the network licence server (NLS), an outside host that 005's NlsWebClient asks
+// Stand-in for the network licence server (NLS), an outside host that QuataTro's NlsWebClient asks
 // over HTTP. It listens on 127.0.0.1 on a free port and answers every request, whatever its
 // command and query, in the reply format NlsWebClient reads: content type
 // application/x-talmevia-cdb and a chunked data blob holding one STAT chunk that refuses

@@ -121,7 +121,7 @@ namespace Elravo.Tests.AclComm
 
   public class AclFixture : IDisposable
   {
-    public readonly string mDomain = "p006-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+    public readonly string mDomain = "acl-" + Guid.NewGuid().ToString("N").Substring(0, 8);
     public readonly List<string> mFiles = new List<string>();
     public readonly string mPfxThumbprint;
     public readonly TestProcessor mServerProc = new TestProcessor();
@@ -231,7 +231,7 @@ namespace Elravo.Tests.AclComm
     [Fact]
     public void Connect_WithoutPfx_UsesSelfSignedCertificate_AndServerStopDisconnectsClient()
     {
-      string lDomain = "p006-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+      string lDomain = "acl-" + Guid.NewGuid().ToString("N").Substring(0, 8);
       mF.PfxPath(lDomain);
       string lUrl;
       using (AclManager lServer = AclFixture.StartServer("P006Srv2", lDomain, new TestProcessor(), out lUrl))

@@ -37,7 +37,7 @@ namespace Elravo.Tests.Server
 			}
 			lStubs = Path.Combine(lStubs, "stubs", "ldap");
 
-			mFolder = Path.Combine(Path.GetTempPath(), "p8-slapd-" + Guid.NewGuid().ToString("N"));
+			mFolder = Path.Combine(Path.GetTempPath(), "elravo-slapd-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(mFolder);
 			string lConfig = Path.Combine(mFolder, "slapd.conf");
 			File.WriteAllText(lConfig, File.ReadAllText(Path.Combine(lStubs, "slapd.conf")).Replace("@STUBS@", lStubs).Replace("@DIR@", mFolder));

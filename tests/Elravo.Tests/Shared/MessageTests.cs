@@ -34,7 +34,7 @@ namespace Elravo.Tests.Shared
 		}
 
 		/// <summary>
-		/// Every 002 command message, filled on one side, comes back field by field from its wire
+		/// Every shared command message, filled on one side, comes back field by field from its wire
 		/// bytes on the other, created through its message id like a received message.
 		/// </summary>
 		[Fact]

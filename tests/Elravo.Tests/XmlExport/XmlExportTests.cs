@@ -104,7 +104,7 @@ namespace Elravo.Tests.XmlExport
 		public void ExportToFile_WritesEveryModelKindHierarchyAndErrors()
 		{
 			BuildProject();
-			string lPath = Path.Combine(Path.GetTempPath(), "p004-" + Guid.NewGuid() + ".xml");
+			string lPath = Path.Combine(Path.GetTempPath(), "xmlexport-" + Guid.NewGuid() + ".xml");
 			try
 			{
 				Assert.True(Run(new XmlReportSettingsModel { Filename = lPath, ExportStream = new MemoryStream() }));

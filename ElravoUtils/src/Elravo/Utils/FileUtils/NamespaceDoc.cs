@@ -1,7 +1,7 @@
 namespace Elravo.Utils.FileUtils
 {
 	/// <summary>
-	/// Keeps the namespace that 001's CommitPartitionLockImpl and DebugInfoImpl import; they use no
+	/// Keeps the namespace that the server's CommitPartitionLockImpl and DebugInfoImpl import; they use no
 	/// type from it.
 	/// </summary>
 	internal static class NamespaceDoc
