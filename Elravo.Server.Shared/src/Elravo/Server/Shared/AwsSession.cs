@@ -154,7 +154,7 @@ namespace Elravo.Server.Shared
             break;
           case PropertyType.String:
           case PropertyType.Guid:
-            currentValue = AwsUtils.CreateQmlValue( current.Name, current.DataType, current.ValueText ) as QmlElementNode;
+            currentValue = AwsUtils.CreateQmlValue( current.Name, current.DataType, current.ValueText );
             break;
         }
 
