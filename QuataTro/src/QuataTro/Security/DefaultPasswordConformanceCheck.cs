@@ -46,7 +46,7 @@ namespace QuataTro.Security
         /// minimum password score value range.
         /// </summary>
         public DefaultPasswordConformanceCheck() : 
-            this("\t\r\n", 6, 0.25)
+            this(sDefaultInvalidCharacters, sDefaultMinimumPasswordLength, sDefaultMinimumPasswordStrength)
         {
         }
 
@@ -58,7 +58,7 @@ namespace QuataTro.Security
         /// <param name="aMinimumPasswordLength"></param>
         /// <param name="aMinimumPasswordStrength"></param>
         public DefaultPasswordConformanceCheck(int aMinimumPasswordLength, double aMinimumPasswordStrength) : 
-            this("\t\r\n", aMinimumPasswordLength, aMinimumPasswordStrength)
+            this(sDefaultInvalidCharacters, aMinimumPasswordLength, aMinimumPasswordStrength)
         {
         }
 
