@@ -1,7 +1,7 @@
 namespace QuataTro.Pipelines
 {
 	/// <summary>
-	/// Keeps the namespace that the XML export plug-in (004) imports; it uses no type from it.
+	/// Keeps the namespace that the XML export plug-in imports; it uses no type from it.
 	/// </summary>
 	internal static class NamespaceDoc
 	{
