@@ -34,7 +34,7 @@ namespace Elravo.Server.Server.RpcImplementations
         throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.ServerDbUnavailable);
       }
       Elravo.Server.Shared.Rows.ServerInfo lSinfo = Aws.Database.FindRowByPrimaryKey<Elravo.Server.Shared.Rows.ServerInfo>("ServerInfo", Elravo.Server.Shared.Rows.ServerInfo.ServerInfoGuid);
-      if(lSinfo.DbSchemaVersion != 18)
+      if(lSinfo.DbSchemaVersion != Elravo.Server.Server.Database.Database.SchemaVersion)
       {
         throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.ServerFail);
       }
