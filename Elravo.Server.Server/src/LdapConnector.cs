@@ -400,9 +400,9 @@ namespace Elravo.Server.Server
       var searcher = new DirectorySearcher(mDirectory, cGroupQuery);
       searcher.PropertiesToLoad.AddRange(new string[]{"distinguishedName", "cn", "member", "objectSid"});
       using (searcher)
-      using (var users = searcher.FindAll())
+      using (var groups = searcher.FindAll())
       {
-        foreach (SearchResult group in users)
+        foreach (SearchResult group in groups)
         {
           var gri = new GroupInfo()
           {
