@@ -20,7 +20,6 @@ namespace Elravo.Server.Server.RpcImplementations
     protected override AlteTec.Message.MessageBase DoWork()
     {            
       AwsServerSession session = Context.Session as AwsServerSession;
-      ServerAwsProcessor aws = Context.Processor as ServerAwsProcessor;
       Elravo.Server.Shared.Messages.GetProjectInfoMessage request = Context.Message as Elravo.Server.Shared.Messages.GetProjectInfoMessage;
       if (!session.IsAuthenticated)
       {

@@ -55,7 +55,6 @@ namespace Elravo.Server.Server.RpcImplementations
     protected override AlteTec.Message.MessageBase DoWork()
     {            
       AwsServerSession session = Context.Session as AwsServerSession;
-      ServerAwsProcessor aws = Context.Processor as ServerAwsProcessor;
       if (!session.IsAuthenticated)
       {
         throw new AlteTec.Rpc.AbortProcessingException(AlteTec.Rpc.RpcStatusCodes.InvalidState);
