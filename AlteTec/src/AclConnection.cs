@@ -128,7 +128,7 @@ namespace AlteTec
 
             // This default applies to the Request and BeginRequest overloads that take no explicit
             // timeout.
-            this.RequestTimeout = 30000;
+            this.RequestTimeout = Consts.RequestTimeout;
             // By default an ExceptionMessage reply completes the request with its exception
             // instead of being returned as a response.
             this.ThrowRequestExceptions = true;

@@ -40,7 +40,7 @@ namespace AlteTec.Message
             mMessageReceivedCallback = aReceivedCallback;
             // All of a packet (header, data and trailing CRC) has to fit in these 1024 bytes;
             // ReadPacket rejects longer packets.
-            mReceiveBuffer = new byte[1024];
+            mReceiveBuffer = new byte[MessageBase.MaxPacketSize];
             // Ids start at 1 and are unique within the process, even when connections are created
             // from several threads.
             Id = Interlocked.Increment(ref sIdCounter);
@@ -181,11 +181,11 @@ namespace AlteTec.Message
 
                         switch (mark)
                         {
-                            case 0xFEBECADE:
+                            case Consts.PingMark:
                                 receiveDone = true;
                                 break;
 
-                            case 0xFFAA5500:
+                            case Consts.SyncMark:
                                 if (!ReadPacket())
                                 {
                                     mHandler.CommLogger.Trace("{0}: packet reading returned false.", threadName);
@@ -241,7 +241,7 @@ namespace AlteTec.Message
                 return false;
 
             mCurrentPacketHeader = MarshallingHelper.StructFromBytes<PacketHeader>(mReceiveBuffer, 0);
-            if (mCurrentPacketHeader.mSyncMark != 0xFFAA5500)
+            if (mCurrentPacketHeader.mSyncMark != Consts.SyncMark)
                 throw new Exception(string.Format("Corrupt data encountered. {0:X8} is not the expected packet sync mark", mCurrentPacketHeader.mSyncMark));
             
             Crc32 crc32 = new Crc32();
@@ -458,7 +458,7 @@ namespace AlteTec.Message
                     Packet packet = new Packet();
                     // The message id is cut to 16 bits in the packet header; the receiver checks
                     // it against the low 16 bits of the full id.
-                    PacketHeader packetHeader = new PacketHeader { mSyncMark = 0xFFAA5500, mVersion = 1, mShortMessageId = (ushort)header.mMessageId };
+                    PacketHeader packetHeader = new PacketHeader { mSyncMark = Consts.SyncMark, mVersion = Consts.PacketVersion, mShortMessageId = (ushort)header.mMessageId };
                     int thisPacketSize = Math.Min(MessageBase.MaxPayloadSize, bytes.Length - payloadLength);
                     int packetDataLength = thisPacketSize;
                     int dataOfs = MessageBase.PacketHeaderSize;
@@ -551,7 +551,7 @@ namespace AlteTec.Message
         {
             try
             {
-                byte[] mark = CryptoUtils.GetBytesFromInt(unchecked((int)0xFEBECADE));
+                byte[] mark = CryptoUtils.GetBytesFromInt(unchecked((int)Consts.PingMark));
                 mConnection.DataStream.Write(mark, 0, 4);
                 mConnection.DataStream.Flush();
                 LastPacketSendTime = DateTime.UtcNow;

@@ -85,8 +85,8 @@ namespace AlteTec.Message
 
     public MessageBase Request(MessageBase aMessage, ConnectionInfo aInfo)
     {
-      // The default wait is 30 seconds, written as 30*1000 ms.
-      return Request( aMessage, aInfo, 30*1000 );
+      // The default wait is Consts.RequestTimeout, 30 seconds.
+      return Request( aMessage, aInfo, Consts.RequestTimeout );
     }
 
     public MessageBase Request(MessageBase aMessage, ConnectionInfo aInfo, int aTimeout)

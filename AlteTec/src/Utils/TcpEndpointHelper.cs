@@ -17,7 +17,7 @@ namespace AlteTec.Utils
         /// <summary>
         /// The default TCP port
         /// </summary>
-        private const int _DEF_TCP_PORT = 16707;
+        private const int _DEF_TCP_PORT = Consts.DefaultServerPort;
 
         /// <summary>
         /// Parses an endpoings string description.
