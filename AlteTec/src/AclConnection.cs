@@ -482,7 +482,7 @@ namespace AlteTec
             else
             {
                 // Create negotiation message
-                WriteLine(string.Format("{0} {1}", "STARTTLS", aAuthSchemaName));
+                WriteLine(string.Format("{0} {1}", Consts.StartTlsCommand, aAuthSchemaName));
                 lAuthHandler.AuthenticateClientConnection(this.EndPoint);
             }
         }

@@ -36,7 +36,7 @@ namespace AlteTec
             if (cmd == null)
                 throw new NullReferenceException("Unable to read a command within the specified time frame");
 
-            if (cmd.StartsWith("STARTTLS"))
+            if (cmd.StartsWith(Consts.StartTlsCommand))
                 ExecuteStartTls(cmd);
             else
                 throw new NotSupportedException("There are not other commands than 'STARTTLS' supported.");
@@ -46,7 +46,7 @@ namespace AlteTec
         {
             // Expects "STARTTLS" followed by one separator character and the scheme name; a
             // command that is exactly "STARTTLS" throws here.
-            string authScheme = aCommand.Substring("STARTTLS".Length+1).Trim();
+            string authScheme = aCommand.Substring(Consts.StartTlsCommand.Length+1).Trim();
             StartAuth(authScheme, mServer);
             // Timeouts are set only after authentication. Reads may then idle for up to 30
             // minutes, and writes get 60 seconds.
@@ -68,18 +68,18 @@ namespace AlteTec
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append("# ACL Comm Layer V");
-            sb.AppendLine("1.0");
+            sb.Append(Consts.WelcomePrefix);
+            sb.AppendLine(Consts.VersionNumber);
             // 16 random bytes make each connection's salt unique; the salt is also handed to every
             // processor as the session salt.
             byte[] saltBytes = new byte[16];
             sRandomNumberGenerator.GetBytes(saltBytes);
             Salt = string.Format("{0}_{1}_{2}@{3}", Manager.Name, Environment.MachineName, StringUtils.BytesToHexString(saltBytes), string.IsNullOrEmpty(mServer.ServerDomain) ? NetUtils.GetMachineName() : mServer.ServerDomain);
-            AddValue(sb, "Salt", Salt);
+            AddValue(sb, Consts.SaltName, Salt);
             var processors = Manager.GetProcessorNames();
-            AddList(sb, "Processors", processors);
+            AddList(sb, Consts.ProcessorsName, processors);
             var authenticators = Manager.GetAuthenticationSchemes();
-            AddList(sb, "Authenticators", authenticators);
+            AddList(sb, Consts.AuthenticatorsName, authenticators);
 
             sb.AppendLine();
             WriteText(sb.ToString());
