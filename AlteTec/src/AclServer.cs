@@ -202,9 +202,7 @@ namespace AlteTec
           // when targets is given, use target list otherwise default source
           if (targetList == null || targetList.Count == 0)
           {
-            List<ConnectionInfo> single = new List<ConnectionInfo>();
-            single.Add(info);
-            targets = single;
+            targets = new List<ConnectionInfo> { info };
           }
           else
           {

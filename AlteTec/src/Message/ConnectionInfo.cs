@@ -290,7 +290,7 @@ namespace AlteTec.Message
                 int packDataOfs = MessageBase.PacketHeaderSize;
                 // A packet that is not first must belong to a pending message; an unknown id
                 // throws KeyNotFoundException, which closes the connection.
-                MessageReceiveContext context = firstPacket ? SetupMessage(bytesRead, ref packDataOfs) : mPendingMessages[(int)mCurrentPacketHeader.mShortMessageId];
+                MessageReceiveContext context = firstPacket ? SetupMessage(bytesRead, ref packDataOfs) : mPendingMessages[mCurrentPacketHeader.mShortMessageId];
                 if (mCurrentPacketHeader.mShortMessageId != (ushort)context.mMessageHeader.mMessageId)
                     throw new System.Exception("packet & message id do not match, data corrupted");
                 // Packets of one message must arrive strictly in order, starting at 0; the counter
@@ -306,7 +306,7 @@ namespace AlteTec.Message
                     // The body grows by doubling, never past the announced length; for example, a
                     // capacity of 0 with 500 needed gives 500, then 500 with 1200 needed and 4000
                     // announced gives 1200.
-                    int newSize = (int)Math.Min((long)context.mMessageHeader.mMessageLength, Math.Max((long)requiredLength, context.mMessageBody.Length * 2L));
+                    int newSize = (int)Math.Min(context.mMessageHeader.mMessageLength, Math.Max(requiredLength, context.mMessageBody.Length * 2L));
                     Array.Resize(ref context.mMessageBody, newSize);
                 }
 
@@ -321,7 +321,7 @@ namespace AlteTec.Message
                     // on.
                     if (context.mDataOffset != context.mMessageHeader.mMessageLength)
                         throw new Exception(string.Format("Corrupt message, received data ({0}) does not match the announced message length ({1}).", context.mDataOffset, context.mMessageHeader.mMessageLength));
-                    mPendingMessages.Remove((int)mCurrentPacketHeader.mShortMessageId);
+                    mPendingMessages.Remove(mCurrentPacketHeader.mShortMessageId);
                     // One-way messages are already rejected in SetupMessage, so this branch is
                     // always taken here.
                     if ((context.mMessageHeader.mFlags & MessageFlags.OneWayMessage) == 0)
@@ -378,7 +378,7 @@ namespace AlteTec.Message
             {
                 // Any failure drops the partly built message, so a stale context never takes in
                 // later packets with the same id.
-                mPendingMessages.Remove((int)mCurrentPacketHeader.mShortMessageId);
+                mPendingMessages.Remove(mCurrentPacketHeader.mShortMessageId);
                 throw;
             }
 
@@ -394,7 +394,7 @@ namespace AlteTec.Message
             mCurrentMessageHeader = MarshallingHelper.StructFromBytes<MessageHeader>(mReceiveBuffer, MessageBase.PacketHeaderSize);
             bool onewayMsg = (mCurrentMessageHeader.mFlags & MessageFlags.OneWayMessage) != 0;
             MessageReceiveContext context = new MessageReceiveContext();
-            mPendingMessages[(int)mCurrentPacketHeader.mShortMessageId] = context;
+            mPendingMessages[mCurrentPacketHeader.mShortMessageId] = context;
             if (!onewayMsg)
             {
                 context.mMessageHeader = mCurrentMessageHeader;
@@ -438,7 +438,7 @@ namespace AlteTec.Message
             }
             header.mReponseToMessage = aMessage.QueryMessageId;
             header.mMessageId = aMessage.MessageId;
-            header.mFlags = (MessageFlags)((aMessage.IsQuery ? (int)MessageFlags.QueryMessage : 0) | (aMessage.IsResponse ? (int)MessageFlags.ResponseMessage : 0) | (aMessage.IsCompressed ? (int)MessageFlags.CompressedMessage : 0));
+            header.mFlags = (aMessage.IsQuery ? MessageFlags.QueryMessage : 0) | (aMessage.IsResponse ? MessageFlags.ResponseMessage : 0) | (aMessage.IsCompressed ? MessageFlags.CompressedMessage : 0);
 
             // One unmanaged scratch buffer, large enough for either header, is reused for
             // marshalling both headers and freed in finally.
@@ -576,8 +576,7 @@ namespace AlteTec.Message
             if (object.ReferenceEquals(this, other))
                 return 0;
 
-            int result = this.Id.CompareTo(other.Id);
-            return result;
+            return this.Id.CompareTo(other.Id);
         }
         #endregion
 
