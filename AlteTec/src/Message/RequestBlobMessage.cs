@@ -67,11 +67,11 @@ namespace AlteTec.Message
             byte[] lGuidBytes = this.Guid.ToByteArray();
             // The fingerprint bytes follow the guid. A null conversion becomes an empty array, so
             // the message is then just 16 bytes. A fingerprint of "0A0B" gives 18 bytes.
-            byte[] lFoureCcBytes = StringUtils.HexStringToByteArray(FingerPrint) ?? new byte[0];
-            byte[] lResult = new byte[lGuidBytes.Length + lFoureCcBytes.Length];
+            byte[] lFingerPrintBytes = StringUtils.HexStringToByteArray(FingerPrint) ?? new byte[0];
+            byte[] lResult = new byte[lGuidBytes.Length + lFingerPrintBytes.Length];
 
             Array.Copy(lGuidBytes, 0, lResult, 0, lGuidBytes.Length);
-            Array.Copy(lFoureCcBytes, 0, lResult, lGuidBytes.Length, lFoureCcBytes.Length);
+            Array.Copy(lFingerPrintBytes, 0, lResult, lGuidBytes.Length, lFingerPrintBytes.Length);
 
             return lResult;
         }
